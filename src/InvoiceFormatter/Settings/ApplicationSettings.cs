@@ -1,0 +1,77 @@
+using InvoiceFormatter.Entities;
+using InvoiceFormatter.RestApi;
+using MailAttachmentManager.Helpers;
+using System.Collections.Generic;
+using System.IO;
+
+namespace InvoiceFormatter.Settings
+{
+    public class ApplicationSettings
+    {
+        public bool CreateLogFile { get; set; }
+        public string LicenseKey { get; set; }
+        public string ChatGptApiKey  { get; set; }
+
+
+        [Newtonsoft.Json.JsonIgnore]
+        public string ChatGptApiKeyDecrypted
+        {
+            get
+            {
+                return CryptographyManager.DecryptString(ChatGptApiKey);
+            }
+            set
+            {
+                ChatGptApiKey = CryptographyManager.EncryptString(value);
+            }
+        }
+        [Newtonsoft.Json.JsonIgnore]
+        public string ChatGptApiKeyDisplay
+        {
+            get => Helpers.MaskHelper.MaskApiKey(ChatGptApiKeyDecrypted, 4, 4);
+        }
+
+       
+        public string InvoiceDirectoryInput { get; set; }
+
+        public string InvoiceDirectoryWorking
+        {
+            get
+            {
+                string foldername = Path.Combine(InvoiceDirectoryInput, "WORKING");
+                if (!Directory.Exists(foldername))
+                {
+                    Directory.CreateDirectory(foldername);
+                }
+                return foldername;
+            }
+        }
+        public string InvoiceDirectoryOutput
+        {
+            get
+            {
+                string foldername = Path.Combine(InvoiceDirectoryInput, "OUTPUT");
+                if (!Directory.Exists(foldername))
+                {
+                    Directory.CreateDirectory(foldername);
+                }
+                return foldername;
+            }
+        }
+
+        public Rechnungssteller Seller { get; set; } = new Rechnungssteller();
+
+      
+
+        public List<Rechnungsempfaenger> Recipients { get; set; } = new List<Rechnungsempfaenger>();
+        
+        public bool AutoStartInvoiceCreation { get; set; } = false;
+        public bool DebugMode { get; set; } = true;
+
+    
+        public Rechnungseinstellung InvoiceSetting { get; set; } = new Rechnungseinstellung();
+
+    }
+
+
+}
