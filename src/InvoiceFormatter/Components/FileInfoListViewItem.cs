@@ -120,11 +120,13 @@ namespace InvoiceFormatter.Components
         {
             FileInfo = fileInfo;
             InvoiceDirectoryInput = invoiceDirectoryInput;
-            // Sub-item 1 holds the file name and sub-item 2 the e-invoice flag written by
-            // CheckIfIsInvoice.
+            // Sub-item 1 holds the file name, sub-item 2 the e-invoice flag written by
+            // CheckIfIsInvoice and sub-item 4 the token count written by CreateInvoiceAsync.
             Text = "...";
             SubItems.Add(fileInfo.Name);
             SubItems.Add("...");
+            SubItems.Add("");
+            SubItems.Add("");
 
             // Datei so lange prüfen bis sie nicht mehr gesperrt ist
             while (FileHelper.IsFileLocked(fileInfo))
@@ -378,9 +380,8 @@ namespace InvoiceFormatter.Components
             }
             catch (Exception e)
             {
-                // The sender here is the exception, not the item. Rethrowing lets
-                // CreateInvoiceAsync show the message.
-                RaiseError?.Invoke(e, EventArgs.Empty);
+                // Rethrowing lets CreateInvoiceAsync show the message.
+                RaiseError?.Invoke(this, EventArgs.Empty);
                 Console.WriteLine(e);
                 throw;
             }

@@ -1,7 +1,6 @@
 using InvoiceFormatter.Components;
 using InvoiceFormatter.Forms;
 using InvoiceFormatter.Helpers;
-using InvoiceFormatter.Services;
 using InvoiceFormatter.Settings;
 using System;
 using System.ComponentModel;
@@ -108,6 +107,11 @@ public class MainForm : Form
         {
             setting.ShowDialog();
         }
+    }
+
+    private void quitToolStripMenuItem_Click(object sender, EventArgs e)
+    {
+        Close();
     }
 
     private void saveToolStripButton_Click(object sender, EventArgs e)
@@ -453,9 +457,15 @@ public class MainForm : Form
             if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
             {
                 textBoxInvoiceDirectoryInput.Text = folderBrowserDialog.SelectedPath;
-                // The new watcher reads its directory from the saved settings, not from the text
-                // box. The chosen folder is therefore only used once it has been saved.
+                // The watchers read their directories from the settings in memory; the save button
+                // writes the chosen folder to the file.
+                SettingsManager.ApplicationSettings.InvoiceDirectoryInput = folderBrowserDialog.SelectedPath;
+                fileWatcherHelperInput?.Dispose();
+                fileWatcherHelperWorking?.Dispose();
+                fileWatcherHelperOutput?.Dispose();
                 fileWatcherTaskInput = Task.Factory.StartNew(InitializeFileWatcherInput, cancellationTokenSource.Token);
+                fileWatcherTaskWorking = Task.Factory.StartNew(InitializeFileWatcherWorking, cancellationTokenSource.Token);
+                fileWatcherTaskOutput = Task.Factory.StartNew(InitializeFileWatcherOutput, cancellationTokenSource.Token);
             }
         }
     }
@@ -621,6 +631,7 @@ public class MainForm : Form
         // 
         // menuStripTop
         // 
+        menuStripTop.Items.AddRange(new ToolStripItem[] { fileToolStripMenuItem, helpToolStripMenuItem });
         menuStripTop.Location = new Point(0, 0);
         menuStripTop.Name = "menuStripTop";
         menuStripTop.Size = new Size(1008, 24);
@@ -639,6 +650,7 @@ public class MainForm : Form
         quitToolStripMenuItem.Name = "quitToolStripMenuItem";
         quitToolStripMenuItem.Size = new Size(120, 22);
         quitToolStripMenuItem.Text = "&Beenden";
+        quitToolStripMenuItem.Click += quitToolStripMenuItem_Click;
         // 
         // helpToolStripMenuItem
         // 

@@ -1,3 +1,4 @@
+using InvoiceFormatter.Settings;
 using OpenAI;
 using OpenAI.Assistants;
 using System;
@@ -29,6 +30,10 @@ namespace InvoiceFormatter.RestApi
                 OrganizationId = OrganizationId,
                 ProjectId = ProjectId
             };
+            if (!string.IsNullOrEmpty(SettingsManager.ApplicationSettings.ChatGptEndpoint))
+            {
+                options.Endpoint = new Uri(SettingsManager.ApplicationSettings.ChatGptEndpoint);
+            }
             assistantClient = new AssistantClient(credential,options);
         }
 

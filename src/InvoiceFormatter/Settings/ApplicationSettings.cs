@@ -11,6 +11,7 @@ namespace InvoiceFormatter.Settings
         public bool CreateLogFile { get; set; }
         public string LicenseKey { get; set; }
         public string ChatGptApiKey  { get; set; }
+        public string ChatGptEndpoint { get; set; }
 
 
         [Newtonsoft.Json.JsonIgnore]
@@ -38,6 +39,7 @@ namespace InvoiceFormatter.Settings
         {
             get
             {
+                if (string.IsNullOrEmpty(InvoiceDirectoryInput)) return null;
                 string foldername = Path.Combine(InvoiceDirectoryInput, "WORKING");
                 if (!Directory.Exists(foldername))
                 {
@@ -50,6 +52,7 @@ namespace InvoiceFormatter.Settings
         {
             get
             {
+                if (string.IsNullOrEmpty(InvoiceDirectoryInput)) return null;
                 string foldername = Path.Combine(InvoiceDirectoryInput, "OUTPUT");
                 if (!Directory.Exists(foldername))
                 {

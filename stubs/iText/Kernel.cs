@@ -1,0 +1,266 @@
+// Stand-in for the iText 7 kernel: a small replacement of the members InvoiceFormatter calls, over PDFsharp and PdfPig.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using iText.Kernel.Exceptions;
+using S = PdfSharp.Pdf;
+using Pig = UglyToad.PdfPig;
+
+namespace iText.Kernel.Exceptions
+{
+    public class PdfException : Exception
+    {
+        public PdfException(string message) : base(message) { }
+    }
+}
+
+namespace iText.Kernel.Pdf
+{
+    public class PdfReader : IDisposable
+    {
+        internal readonly byte[] Bytes;
+        public PdfReader(string path) { Bytes = File.ReadAllBytes(path); }
+        public PdfReader(FileInfo file) : this(file.FullName) { }
+        public PdfReader(Stream stream)
+        {
+            var ms = new MemoryStream();
+            stream.CopyTo(ms);
+            Bytes = ms.ToArray();
+        }
+        public PdfReader SetUnethicalReading(bool unethicalReading) => this;
+        public void Close() { }
+        public void Dispose() { }
+    }
+
+    public class PdfWriter : IDisposable
+    {
+        internal readonly string Path;
+        internal readonly Stream Stream;
+        public PdfWriter(string path) { Path = path; }
+        public PdfWriter(Stream stream) { Stream = stream; }
+        public void Dispose() { }
+    }
+
+    public class PdfDocument : IDisposable
+    {
+        internal readonly S.PdfDocument Doc;
+        readonly byte[] bytes;
+        PdfWriter writer;
+        Pig.PdfDocument pig;
+        Dictionary<int, S.PdfObject> objects;
+
+        public PdfDocument(PdfReader reader) : this(reader, null) { }
+        public PdfDocument(PdfWriter writer) { Doc = new S.PdfDocument(); this.writer = writer; }
+        public PdfDocument(PdfReader reader, PdfWriter writer)
+        {
+            bytes = reader.Bytes;
+            this.writer = writer;
+            var mode = writer == null ? S.IO.PdfDocumentOpenMode.Import : S.IO.PdfDocumentOpenMode.Modify;
+            Doc = S.IO.PdfReader.Open(new MemoryStream(bytes), mode);
+        }
+
+        public PdfCatalog GetCatalog() => new PdfCatalog(new PdfDictionary(Doc.Internals.Catalog));
+        public int GetNumberOfPages() => Doc.PageCount;
+        public PdfPage GetPage(int pageNum) => new PdfPage(this, pageNum);
+
+        public int GetNumberOfPdfObjects() => Objects().Keys.DefaultIfEmpty(0).Max() + 1;
+        public PdfObject GetPdfObject(int objNum) => Objects().TryGetValue(objNum, out var o) ? PdfObject.Wrap(o) : null;
+        Dictionary<int, S.PdfObject> Objects() => objects ??= Doc.Internals.GetAllObjects().ToDictionary(S.Advanced.PdfInternals.GetObjectNumber);
+
+        internal Pig.PdfDocument PigDoc() => pig ??= Pig.PdfDocument.Open(bytes);
+
+        public void Close()
+        {
+            if (writer?.Path != null) Doc.Save(writer.Path);
+            else if (writer != null) Doc.Save(writer.Stream, false);
+            writer = null;
+            pig?.Dispose();
+            pig = null;
+        }
+        public void Dispose() => Close();
+    }
+
+    public class PdfCatalog
+    {
+        readonly PdfDictionary dict;
+        internal PdfCatalog(PdfDictionary dict) { this.dict = dict; }
+        public PdfDictionary GetPdfObject() => dict;
+    }
+
+    public class PdfPage
+    {
+        internal readonly PdfDocument Document;
+        internal readonly int Number;
+        internal PdfPage(PdfDocument document, int number) { Document = document; Number = number; }
+    }
+
+    public class PdfObject
+    {
+        internal readonly S.PdfItem Item;
+        internal PdfObject(S.PdfItem item) { Item = item; }
+        public virtual bool IsStream() => false;
+
+        internal static PdfObject Wrap(S.PdfItem item)
+        {
+            if (item is S.Advanced.PdfReference r) item = r.Value;
+            return item switch
+            {
+                null => null,
+                S.PdfDictionary d when d.Stream != null => new PdfStream(d),
+                S.PdfDictionary d => new PdfDictionary(d),
+                S.PdfArray a => new PdfArray(a),
+                S.PdfString s => new PdfString(s),
+                S.PdfName n => new PdfName(n.Value),
+                _ => new PdfObject(item),
+            };
+        }
+
+        // An indirect object is stored in its container by reference.
+        internal S.PdfItem Ref() => Item is S.PdfObject { IsIndirect: true } o ? S.Advanced.PdfInternals.GetReference(o) : Item;
+        public override string ToString() => Item.ToString();
+    }
+
+    public class PdfName : PdfObject
+    {
+        public static readonly PdfName Names = new("Names"), EmbeddedFiles = new("EmbeddedFiles"), EF = new("EF"), F = new("F");
+        internal readonly string Key;
+        public PdfName(string name) : base(null) { Key = name.StartsWith("/") ? name : "/" + name; }
+        public override string ToString() => Key.Substring(1);
+    }
+
+    public class PdfString : PdfObject
+    {
+        public PdfString(string value) : base(new S.PdfString(value)) { }
+        internal PdfString(S.PdfString s) : base(s) { }
+        public override string ToString() => ((S.PdfString)Item).Value;
+    }
+
+    public class PdfDictionary : PdfObject
+    {
+        internal S.PdfDictionary Dict => (S.PdfDictionary)Item;
+        public PdfDictionary() : base(new S.PdfDictionary()) { }
+        internal PdfDictionary(S.PdfDictionary d) : base(d) { }
+
+        public bool ContainsKey(PdfName key) => Dict.Elements.ContainsKey(key.Key);
+        public PdfObject Get(PdfName key) => Wrap(Dict.Elements[key.Key]);
+        public PdfDictionary GetAsDictionary(PdfName key) => Get(key) as PdfDictionary;
+        public PdfArray GetAsArray(PdfName key) => Get(key) as PdfArray;
+        public PdfStream GetAsStream(PdfName key) => Get(key) as PdfStream;
+        public PdfObject Put(PdfName key, PdfObject value)
+        {
+            Dict.Elements[key.Key] = value is PdfName n ? new S.PdfName(n.Key) : value.Ref();
+            return this;
+        }
+    }
+
+    public class PdfStream : PdfDictionary
+    {
+        static readonly string[] known = { "/FlateDecode", "/Fl", "/LZWDecode", "/LZW", "/ASCIIHexDecode", "/AHx", "/ASCII85Decode", "/A85", "/DCTDecode", "/DCT" };
+        internal PdfStream(S.PdfDictionary d) : base(d) { }
+        public override bool IsStream() => true;
+
+        // Decodes all filters but DCTDecode, whose JPEG data comes back as is.
+        public byte[] GetBytes() => GetBytes(true);
+        public byte[] GetBytes(bool decoded)
+        {
+            if (!decoded) return Dict.Stream.Value;
+            var f = Wrap(Dict.Elements["/Filter"]);
+            var names = f is PdfArray a ? a.Array.Elements.Select(e => Wrap(e).ToString()) : f == null ? new string[0] : new[] { f.ToString() };
+            foreach (var n in names)
+                if (!known.Contains(n.StartsWith("/") ? n : "/" + n)) throw new PdfException("Filter not supported: " + n);
+            return Dict.Stream.UnfilteredValue;
+        }
+    }
+
+    public class PdfArray : PdfObject
+    {
+        internal S.PdfArray Array => (S.PdfArray)Item;
+        public PdfArray() : base(new S.PdfArray()) { }
+        internal PdfArray(S.PdfArray a) : base(a) { }
+
+        public int Size() => Array.Elements.Count;
+        public PdfObject Get(int index) => Wrap(Array.Elements[index]);
+        public PdfString GetAsString(int index) => Get(index) as PdfString;
+        public PdfDictionary GetAsDictionary(int index) => Get(index) as PdfDictionary;
+        public void Add(PdfObject value) => Array.Elements.Add(value is PdfName n ? new S.PdfName(n.Key) : value.Ref());
+    }
+}
+
+namespace iText.Kernel.Pdf.Filespec
+{
+    public class PdfFileSpec
+    {
+        readonly PdfDictionary dict;
+        PdfFileSpec(PdfDictionary dict) { this.dict = dict; }
+        public PdfDictionary GetPdfObject() => dict;
+
+        public static PdfFileSpec CreateEmbeddedFileSpec(PdfDocument doc, byte[] fileStore, string description, string fileDisplay, PdfDictionary fileParameter, PdfName afRelationship)
+        {
+            var d = doc.Doc;
+            var file = new S.PdfDictionary(d);
+            file.Elements["/Type"] = new S.PdfName("/EmbeddedFile");
+            if (fileParameter != null) file.Elements["/Params"] = fileParameter.Item;
+            file.CreateStream(fileStore);
+            d.Internals.AddObject(file);
+
+            var ef = new S.PdfDictionary(d);
+            ef.Elements["/F"] = S.Advanced.PdfInternals.GetReference(file);
+            var spec = new S.PdfDictionary(d);
+            spec.Elements["/Type"] = new S.PdfName("/Filespec");
+            spec.Elements["/F"] = new S.PdfString(fileDisplay);
+            spec.Elements["/UF"] = new S.PdfString(fileDisplay);
+            spec.Elements["/EF"] = ef;
+            if (description != null) spec.Elements["/Desc"] = new S.PdfString(description);
+            if (afRelationship != null) spec.Elements["/AFRelationship"] = new S.PdfName(afRelationship.Key);
+            d.Internals.AddObject(spec);
+            return new PdfFileSpec(new PdfDictionary(spec));
+        }
+    }
+}
+
+namespace iText.Kernel.Pdf.Canvas.Parser.Listener
+{
+    public interface ITextExtractionStrategy { }
+    public class SimpleTextExtractionStrategy : ITextExtractionStrategy { }
+}
+
+namespace iText.Kernel.Pdf.Canvas.Parser
+{
+    using iText.Kernel.Pdf.Canvas.Parser.Listener;
+
+    public static class PdfTextExtractor
+    {
+        // Words are grouped into lines by their baseline, top to bottom, left to right.
+        public static string GetTextFromPage(PdfPage page, ITextExtractionStrategy strategy)
+        {
+            double Y(Pig.Content.Word w) => w.Letters[0].StartBaseLine.Y;
+            var lines = new List<List<Pig.Content.Word>>();
+            foreach (var w in page.Document.PigDoc().GetPage(page.Number).GetWords().OrderByDescending(Y))
+            {
+                var line = lines.LastOrDefault();
+                if (line != null && Math.Abs(Y(line[0]) - Y(w)) < Math.Max(1, line[0].BoundingBox.Height / 2))
+                    line.Add(w);
+                else lines.Add(new List<Pig.Content.Word> { w });
+            }
+            return string.Join("\n", lines.Select(l => string.Join(" ", l.OrderBy(w => w.BoundingBox.Left).Select(w => w.Text))));
+        }
+    }
+}
+
+namespace iText.Kernel.Utils
+{
+    using iText.Kernel.Pdf;
+
+    public class PdfMerger
+    {
+        readonly PdfDocument target;
+        public PdfMerger(PdfDocument pdfDocument) { target = pdfDocument; }
+
+        public PdfMerger Merge(PdfDocument from, int fromPage, int toPage)
+        {
+            for (int i = fromPage; i <= toPage; i++) target.Doc.Pages.Add(from.Doc.Pages[i - 1]);
+            return this;
+        }
+    }
+}
