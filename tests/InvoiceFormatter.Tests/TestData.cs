@@ -1,3 +1,4 @@
+using InvoiceFormatter.Helpers;
 using InvoiceFormatter.Settings;
 using System;
 using System.IO;
@@ -59,6 +60,26 @@ A-2; Material; 2,5; 46,85; 117,13";
             configure?.Invoke(SettingsManager.ApplicationSettings);
             SettingsManager.Save();
             return directory;
+        }
+
+        /// <summary>Writes a one-page PDF without text.</summary>
+        public static string WritePdf(string path)
+        {
+            var document = new PdfSharp.Pdf.PdfDocument();
+            document.AddPage();
+            document.Save(path);
+            return path;
+        }
+
+        /// <summary>Writes a PDF that carries an embedded invoice XML.</summary>
+        public static string WriteEInvoicePdf(string path)
+        {
+            string plain = WritePdf(path + ".plain");
+            File.WriteAllText(path + ".xml", "<rsm:CrossIndustryInvoice xmlns:rsm=\"urn:un:unece:uncefact:data:standard:CrossIndustryInvoice:100\" />");
+            PdfHelper.AddXmlToPdf(plain, path, path + ".xml");
+            File.Delete(plain);
+            File.Delete(path + ".xml");
+            return path;
         }
 
         /// <summary>Reads a private field, such as a control of a form.</summary>

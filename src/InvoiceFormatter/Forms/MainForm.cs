@@ -309,6 +309,20 @@ public class MainForm : Form
         }
     }
 
+    /// <summary>
+    /// The watcher reports one new file several times (Created and Changed). Only a file that still
+    /// exists and is not yet listed gets an item, since the item waits for a missing file forever.
+    /// </summary>
+    private bool IsNewFile(ListView listView, FileInfo fileInfo)
+    {
+        if (!File.Exists(fileInfo.FullName)) return false;
+        foreach (FileInfoListViewItem item in listView.Items)
+        {
+            if (item.FileInfo.FullName == fileInfo.FullName) return false;
+        }
+        return true;
+    }
+
     private void AddListViewItemInput(FileInfo fileInfo)
     {
         try
@@ -324,6 +338,7 @@ public class MainForm : Form
             }
             else
             {
+                if (!IsNewFile(listViewInputFileInfos, fileInfo)) return;
                 var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
                 // Files recognised as e-invoices never appear in the input list. They are moved
                 // straight to the output directory.
@@ -357,6 +372,7 @@ public class MainForm : Form
             }
             else
             {
+                if (!IsNewFile(listViewWorkingFileInfos, fileInfo)) return;
                 var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
                 if (fileInfoListViewItem.IsEInvoice)
                 {
@@ -397,6 +413,7 @@ public class MainForm : Form
             {
                 // Output items are listed without the e-invoice check and are always marked
                 // Exported.
+                if (!IsNewFile(listViewOutputFileInfos, fileInfo)) return;
                 var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
                 fileInfoListViewItem.State = Enums.InoviceStateEnum.Exported;
                 listViewOutputFileInfos.Items.Add(fileInfoListViewItem);
