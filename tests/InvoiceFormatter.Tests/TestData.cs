@@ -1,6 +1,13 @@
 using InvoiceFormatter.Helpers;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using InvoiceFormatter.Settings;
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -62,11 +69,39 @@ A-2; Material; 2,5; 46,85; 117,13";
             return directory;
         }
 
-        /// <summary>Writes a one-page PDF without text.</summary>
-        public static string WritePdf(string path)
+        private class DejaVuFonts : IFontResolver
         {
+            public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic) => new FontResolverInfo("DejaVuSans");
+            public byte[] GetFont(string faceName) => File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
+        }
+
+        /// <summary>Writes a one-page PDF with the lines of the text as its text layer.</summary>
+        public static string WritePdf(string path, string text = "")
+        {
+            if (GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new DejaVuFonts();
             var document = new PdfSharp.Pdf.PdfDocument();
-            document.AddPage();
+            XGraphics graphics = XGraphics.FromPdfPage(document.AddPage());
+            string[] lines = text.Split('\n').Select(line => line.TrimEnd('\r')).Where(line => line.Length > 0).ToArray();
+            for (int i = 0; i < lines.Length; i++)
+                graphics.DrawString(lines[i], new XFont("DejaVu Sans", 10), XBrushes.Black, 40, 40 + i * 14);
+            document.Save(path);
+            return path;
+        }
+
+        /// <summary>Writes a one-page PDF whose page is only a JPEG image of the text, like a scan.</summary>
+        public static string WriteScanPdf(string path, string text)
+        {
+            var stream = new MemoryStream();
+            using (var bitmap = new Bitmap(1240, 1754))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.DrawString(text, new Font("DejaVu Sans", 24), Brushes.Black, 60, 60);
+                bitmap.Save(stream, ImageFormat.Jpeg);
+            }
+            var document = new PdfSharp.Pdf.PdfDocument();
+            XGraphics.FromPdfPage(document.AddPage()).DrawImage(XImage.FromStream(stream), 0, 0, 595, 842);
             document.Save(path);
             return path;
         }
@@ -80,6 +115,26 @@ A-2; Material; 2,5; 46,85; 117,13";
             File.Delete(plain);
             File.Delete(path + ".xml");
             return path;
+        }
+
+        private static string openAiEndpoint;
+
+        /// <summary>Starts the OpenAI stand-in once, on a free port, and returns its endpoint.</summary>
+        public static string OpenAiEndpoint
+        {
+            get
+            {
+                if (openAiEndpoint == null)
+                {
+                    var tcpListener = new TcpListener(IPAddress.Loopback, 0);
+                    tcpListener.Start();
+                    int port = ((IPEndPoint)tcpListener.LocalEndpoint).Port;
+                    tcpListener.Stop();
+                    Server.Start(port);
+                    openAiEndpoint = "http://127.0.0.1:" + port + "/v1";
+                }
+                return openAiEndpoint;
+            }
         }
 
         /// <summary>Reads a private field, such as a control of a form.</summary>

@@ -370,6 +370,7 @@ namespace InvoiceFormatter.Components
                         break;
 
                     case RechnungsartEnum.XRechnung:
+                        RaiseCompleted?.Invoke(this, EventArgs.Empty);
                         destinationPathMoved = Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryOutput, FileInfo.Name.Replace(".pdf", ".xml") ?? "");
                         File.Move(FileNameXml, destinationPathMoved);
                         break;
