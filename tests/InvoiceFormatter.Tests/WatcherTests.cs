@@ -82,5 +82,35 @@ namespace InvoiceFormatter.Tests
                 Assert.True(File.Exists(Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryOutput, "a.pdf")));
             }
         }
+
+        [Fact]
+        public void AChosenFolderIsWatchedAndItsFilesAreListedOnce()
+        {
+            TestData.SaveSettings();
+            string chosen = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "InvoiceFormatterTests", Path.GetRandomFileName())).FullName;
+            using (var form = new MainForm())
+            {
+                form.Show();
+                TestData.Get<TextBox>(form, "textBoxInvoiceDirectoryInput").Text = chosen;
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open != form);
+                    if (dialog == null) return;
+                    timer.Stop();
+                    dialog.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                typeof(MainForm).GetMethod("toolStripButtonInvoiceDirectoryInput_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, System.EventArgs.Empty });
+                timer.Dispose();
+
+                Assert.Equal(chosen, SettingsManager.ApplicationSettings.InvoiceDirectoryInput);
+                Assert.True(TestData.PumpUntil(() => Directory.Exists(Path.Combine(chosen, "WORKING")) && Directory.Exists(Path.Combine(chosen, "OUTPUT"))));
+                TestData.WritePdf(Path.Combine(chosen, "neu.pdf"));
+                Assert.True(TestData.PumpUntil(() => Names(form, "listViewInputFileInfos").Contains("neu.pdf")));
+                TestData.PumpUntil(() => false, 3);
+                Assert.Equal(new[] { "neu.pdf" }, Names(form, "listViewInputFileInfos"));
+            }
+        }
     }
 }
