@@ -84,7 +84,7 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
-        public void AChosenFolderIsWatchedAndItsFilesAreListedOnce()
+        public void AChosenFolderIsWatchedListsItsFilesOnceAndIsSaved()
         {
             TestData.SaveSettings();
             string chosen = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "InvoiceFormatterTests", Path.GetRandomFileName())).FullName;
@@ -110,6 +110,10 @@ namespace InvoiceFormatter.Tests
                 Assert.True(TestData.PumpUntil(() => Names(form, "listViewInputFileInfos").Contains("neu.pdf")));
                 TestData.PumpUntil(() => false, 3);
                 Assert.Equal(new[] { "neu.pdf" }, Names(form, "listViewInputFileInfos"));
+
+                TestData.Get<ToolStripButton>(form, "saveToolStripButton").PerformClick();
+                SettingsManager.Load();
+                Assert.Equal(chosen, SettingsManager.ApplicationSettings.InvoiceDirectoryInput);
             }
         }
     }
