@@ -100,6 +100,32 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
+        public void WithAutoStartAPdfCopiedIntoWorkingEndsInOutputAndAnInputFileStartsNoRun()
+        {
+            string input = SaveJobSettings(settings => settings.AutoStartInvoiceCreation = true);
+            TestData.WritePdf(Path.Combine(input, "eingang.pdf"), TestData.InvoiceText);
+            string copied = TestData.WritePdf(input + ".pdf", TestData.InvoiceText);
+            using (var form = new MainForm())
+            {
+                form.Show();
+                ListView inputList = TestData.Get<ListView>(form, "listViewInputFileInfos");
+                ListView working = TestData.Get<ListView>(form, "listViewWorkingFileInfos");
+                Assert.True(TestData.PumpUntil(() => inputList.Items.Count == 1));
+
+                File.Copy(copied, Path.Combine(input, "WORKING", "auto.pdf"));
+                Assert.True(TestData.PumpUntil(() => working.Items.Count == 1));
+                var item = (FileInfoListViewItem)working.Items[0];
+
+                string output = Path.Combine(input, "OUTPUT", "auto.pdf");
+                Assert.True(TestData.PumpUntil(() => item.State == InoviceStateEnum.Working_Finished && File.Exists(output)));
+                Assert.Equal(Color.LightGreen, item.BackColor);
+                Assert.Contains("<ram:ID>RE-2026-17</ram:ID>", Encoding.UTF8.GetString(PdfHelper.ExtractXmlFromPdf(File.ReadAllBytes(output))));
+                Assert.Equal("", inputList.Items[0].SubItems[4].Text);
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), open => open.GetType().Name == "MessageBoxForm");
+            }
+        }
+
+        [Fact]
         public async Task AStoredXRechnungRecipientGetsTheXmlWithItsLeitwegIdInOutputAndTheRowKeepsTheTokenCount()
         {
             string input = SaveJobSettings(settings => settings.Recipients.Add(new Rechnungsempfaenger
@@ -109,7 +135,7 @@ namespace InvoiceFormatter.Tests
                 LeitwegId = "991-12345-67", SaveAsProfile = Profile.XRechnung,
             }));
             string pdf = TestData.WritePdf(Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryWorking, "rechnung.pdf"), TestData.InvoiceText);
-            var item = new FileInfoListViewItem(new FileInfo(pdf), input, false) { State = InoviceStateEnum.Working_Waiting };
+            var item = new FileInfoListViewItem(new FileInfo(pdf), input) { State = InoviceStateEnum.Working_Waiting };
             bool completed = false;
             item.RaiseCompleted += (sender, e) => completed = sender == item;
 

@@ -67,7 +67,7 @@ namespace InvoiceFormatter.Components
         public event EventHandler RaiseCompleted;
 
         /// <summary>
-        /// New items start as Imported, which CreateInvoiceAsync does not move to Running.
+        /// New items start as Imported. MainForm sets the state of the list an item is shown in.
         /// </summary>
         private InoviceStateEnum state = InoviceStateEnum.Imported;
 
@@ -116,7 +116,7 @@ namespace InvoiceFormatter.Components
         /// Blocks the calling thread, checking once a second with no time limit, until the file is
         /// no longer locked.
         /// </summary>
-        public FileInfoListViewItem(FileInfo fileInfo, string invoiceDirectoryInput, bool autoStart) : base(fileInfo.Name)
+        public FileInfoListViewItem(FileInfo fileInfo, string invoiceDirectoryInput) : base(fileInfo.Name)
         {
             FileInfo = fileInfo;
             InvoiceDirectoryInput = invoiceDirectoryInput;
@@ -141,14 +141,10 @@ namespace InvoiceFormatter.Components
             WriteLogMessage("Datei: '" + fileInfo.FullName + "' wurde hinzugefügt.");
 
             Stopwatch.Reset();
-            // Earlier results are loaded before auto start, so a run that skips OCR and AI can use
+            // Earlier results are loaded, so InvoiceForm and a retry that skips OCR and AI can use
             // them.
             LoadFromWorkingDiretory();
             CheckIfIsInvoice();
-            if (autoStart)
-            {
-                CreateInvoiceAsync();
-            }
         }
 
         /// <summary>
@@ -202,8 +198,9 @@ namespace InvoiceFormatter.Components
         }
 
         /// <summary>
-        /// Only Working_Waiting is advanced to Running. In any other state CreateInvoiceFile skips
-        /// OCR and AI and works from the KiInvoice that is already loaded.
+        /// Only Working_Waiting, the state of every item in the Working list, is advanced to
+        /// Running and gets OCR and AI. In any other state, such as a retry, CreateInvoiceFile skips
+        /// them and works from the KiInvoice that is already loaded.
         /// </summary>
         public async Task CreateInvoiceAsync()
         {

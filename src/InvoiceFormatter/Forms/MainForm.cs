@@ -339,7 +339,7 @@ public class MainForm : Form
             else
             {
                 if (!IsNewFile(listViewInputFileInfos, fileInfo)) return;
-                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
+                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text);
                 // Files recognised as e-invoices never appear in the input list. They are moved
                 // straight to the output directory.
                 if (fileInfoListViewItem.IsEInvoice)
@@ -373,7 +373,7 @@ public class MainForm : Form
             else
             {
                 if (!IsNewFile(listViewWorkingFileInfos, fileInfo)) return;
-                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
+                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text);
                 if (fileInfoListViewItem.IsEInvoice)
                 {
                     fileInfoListViewItem.MoveToDestination(SettingsManager.ApplicationSettings.InvoiceDirectoryOutput);
@@ -388,6 +388,12 @@ public class MainForm : Form
                     // the handler signature and the event.
                     fileInfoListViewItem.RaiseError += FileInfoListViewItem_RaiseError!;
                     fileInfoListViewItem.RaiseCompleted += FileInfoListViewItem_RaiseCompleted!;
+                    // Auto start runs the same creation as the menu command, once the item waits
+                    // and its events are handled. Input and output items start no run.
+                    if (SettingsManager.ApplicationSettings.AutoStartInvoiceCreation)
+                    {
+                        fileInfoListViewItem.CreateInvoiceAsync();
+                    }
                 }
                 
             }
@@ -414,7 +420,7 @@ public class MainForm : Form
                 // Output items are listed without the e-invoice check and are always marked
                 // Exported.
                 if (!IsNewFile(listViewOutputFileInfos, fileInfo)) return;
-                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text, SettingsManager.ApplicationSettings.AutoStartInvoiceCreation);
+                var fileInfoListViewItem = new FileInfoListViewItem(fileInfo, textBoxInvoiceDirectoryInput.Text);
                 fileInfoListViewItem.State = Enums.InoviceStateEnum.Exported;
                 listViewOutputFileInfos.Items.Add(fileInfoListViewItem);
             }
