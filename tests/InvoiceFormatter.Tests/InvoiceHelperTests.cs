@@ -2,9 +2,13 @@ using InvoiceFormatter.Entities;
 using InvoiceFormatter.Enums;
 using InvoiceFormatter.Helpers;
 using s2industries.ZUGFeRD;
+using System;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using ZXing;
 
 namespace InvoiceFormatter.Tests
 {
@@ -26,8 +30,23 @@ namespace InvoiceFormatter.Tests
         {
             KiInvoice kiInvoice = KiInvoice.FromText(TestData.InvoiceJson);
             kiInvoice.Rechnungspositionen.Insert(1, new Rechnungsposition { Positionstext = "null", Gesamtpreis = "5,00" });
+            kiInvoice.Rechnungspositionen.Add(new Rechnungsposition { Positionstext = "Rabatt", Anzahl = "1", Einzelpreis = "-5,00 EUR", Gesamtpreis = "-5,00 EUR" });
+            kiInvoice.Rechnungsinformationen.Rechnungsdatum = "15.12.2026";
+            kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard = "190,00 EUR";
 
-            InvoiceDescriptor loaded = InvoiceDescriptor.Load(SaveXml(kiInvoice, Profile.Comfort));
+            // German numbers and dates are read the same on a machine of another culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            string path;
+            try
+            {
+                path = SaveXml(kiInvoice, Profile.Comfort);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            InvoiceDescriptor loaded = InvoiceDescriptor.Load(path);
 
             Assert.Equal("RE-2026-17", loaded.InvoiceNo);
             Assert.Equal("Rechnung_RE-2026-17", loaded.Name);
@@ -35,10 +54,16 @@ namespace InvoiceFormatter.Tests
             Assert.Equal("Hauptstrasse 1", loaded.Seller.Street);
             Assert.Equal("Kunde AG", loaded.Buyer.Name);
             Assert.Equal("DE02120300000000202051", loaded.CreditorBankAccounts.Single().IBAN);
-            Assert.Equal(new[] { "1", "3" }, loaded.TradeLineItems.Select(line => line.LineID));
+            Assert.Equal(new DateTime(2026, 12, 15), loaded.InvoiceDate);
+            Assert.Equal(new[] { "1", "3", "4" }, loaded.TradeLineItems.Select(line => line.LineID));
             Assert.Equal(1000m, loaded.TradeLineItems[0].LineTotalAmount);
             Assert.Equal(46.85m, loaded.TradeLineItems[1].NetUnitPrice);
+            Assert.Equal(2.5m, loaded.TradeLineItems[1].BilledQuantity);
+            Assert.Equal(-5m, loaded.TradeLineItems[2].LineTotalAmount);
             Assert.Equal(1329.39m, loaded.GrandTotalAmount);
+            string xml = File.ReadAllText(path);
+            Assert.Contains("<ram:CalculatedAmount>190.00</ram:CalculatedAmount>", xml);
+            Assert.Contains("<ram:BasisAmount>1000.00</ram:BasisAmount>", xml);
         }
 
         [Fact]
@@ -49,6 +74,7 @@ namespace InvoiceFormatter.Tests
             kiInvoice.Rechnungsempfaenger.PeppolId = "0204:peppol-4711";
             string pdfXml = File.ReadAllText(SaveXml(kiInvoice, Profile.Comfort));
 
+            kiInvoice.Rechnungsempfaenger.Steuernummer = "30/123/45678";
             kiInvoice.Rechnungsempfaenger.Rechnungsart = RechnungsartEnum.XRechnung;
             kiInvoice.Rechnungsempfaenger.Uebertragungsart = UebertragungsartEnum.B2G_LeitwegID_mit_Praefix;
             string leitwegXml = File.ReadAllText(SaveXml(kiInvoice, Profile.XRechnung));
@@ -67,12 +93,18 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
-        public void QrCodeComesFromASavedInvoiceAndNotFromAMissingFile()
+        public void SepaQrCodeComesFromASavedInvoiceAndNotFromAMissingFileOrOneWithoutAccount()
         {
-            string path = SaveXml(KiInvoice.FromText(TestData.InvoiceJson), Profile.Comfort);
+            KiInvoice kiInvoice = KiInvoice.FromText(TestData.InvoiceJson);
+            string path = SaveXml(kiInvoice, Profile.Comfort);
 
-            Assert.NotNull(new InvoiceHelper().GetQrCodeFromXml(path));
+            Bitmap qrCode = new InvoiceHelper().GetQrCodeFromXml(path);
+            string[] epc = new BarcodeReader().Decode(qrCode).Text.Split('\n');
+            Assert.Equal(new[] { "BCD", "001", "1", "SCT", "BYLADEM1001", "Muster GmbH", "DE02120300000000202051", "EUR1329.39", "", "", "RE-2026-17 Kunde AG" }, epc);
             Assert.Null(new InvoiceHelper().GetQrCodeFromXml(path + ".fehlt"));
+
+            kiInvoice.Rechnungssteller.Bankverbindungen.Clear();
+            Assert.Null(new InvoiceHelper().GetQrCodeFromXml(SaveXml(kiInvoice, Profile.Comfort)));
         }
     }
 }

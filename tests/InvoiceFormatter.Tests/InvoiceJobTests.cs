@@ -7,6 +7,7 @@ using InvoiceFormatter.RestApi;
 using InvoiceFormatter.Settings;
 using s2industries.ZUGFeRD;
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -58,14 +59,21 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
-        public async Task AssistantClientReturnsTheStandInsJsonAndATokenCount()
+        public async Task AssistantClientReturnsTheStandInsJsonAndATokenCountWithoutBlockingItsCaller()
         {
             SaveJobSettings();
+            var client = new ChatGptAssistantClient("sk-test-00000000");
 
-            (string json, int tokenCount) = await new ChatGptAssistantClient("sk-test-00000000").GetResponseFromGptFromAssistantAsync(TestData.InvoiceText);
+            (string json, int tokenCount) = await client.GetResponseFromGptFromAssistantAsync(TestData.InvoiceText);
 
             Assert.Equal("RE-2026-17", KiInvoice.FromText(json).Rechnungsinformationen.Rechnungsnummer);
             Assert.True(tokenCount > 0);
+
+            // The run is polled once a second; the caller gets the task back before the first poll.
+            var stopwatch = Stopwatch.StartNew();
+            Task<(string json, int tokenCount)> pending = client.GetResponseFromGptFromAssistantAsync(TestData.InvoiceText);
+            Assert.True(stopwatch.ElapsedMilliseconds < 900, stopwatch.ElapsedMilliseconds + " ms");
+            Assert.Equal(json, (await pending).json);
         }
 
         [Fact]
@@ -134,7 +142,7 @@ namespace InvoiceFormatter.Tests
                 Rechnungsart = RechnungsartEnum.XRechnung, Uebertragungsart = UebertragungsartEnum.B2G_LeitwegID_mit_Praefix,
                 LeitwegId = "991-12345-67", SaveAsProfile = Profile.XRechnung,
             }));
-            string pdf = TestData.WritePdf(Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryWorking, "rechnung.pdf"), TestData.InvoiceText);
+            string pdf = TestData.WritePdf(Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryWorking, "rechnung.PDF"), TestData.InvoiceText);
             var item = new FileInfoListViewItem(new FileInfo(pdf), input) { State = InoviceStateEnum.Working_Waiting };
             bool completed = false;
             item.RaiseCompleted += (sender, e) => completed = sender == item;
@@ -175,7 +183,7 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
-        public void ARunThatThrowsTurnsTheRowRedAndShowsTheMessage()
+        public void ARunWithoutApiKeyEndsRedAndOneThatThrowsTurnsTheRowRedAndShowsTheMessage()
         {
             SaveJobSettings(settings => settings.ChatGptApiKey = null);
             TestData.WritePdf(Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryWorking, "ohne-schluessel.pdf"), TestData.InvoiceText);
@@ -183,7 +191,15 @@ namespace InvoiceFormatter.Tests
             {
                 form.Show();
                 FileInfoListViewItem item = CreateInvoiceFromWorkingMenu(form);
+                Assert.True(TestData.PumpUntil(() => item.State == InoviceStateEnum.Working_Error && item.SubItems[4].Text == "0"));
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), open => open.GetType().Name == "MessageBoxForm");
+                Assert.False(File.Exists(item.FileNameJson));
 
+                // No service answers on this port, so the assistant call throws.
+                SettingsManager.ApplicationSettings.ChatGptApiKeyDecrypted = "sk-test-00000000";
+                SettingsManager.ApplicationSettings.ChatGptEndpoint = "http://127.0.0.1:1/v1";
+                item.State = InoviceStateEnum.Working_Waiting;
+                TestData.Get<ToolStripMenuItem>(form, "createInvoiceFileWorkingToolStripMenuItem").PerformClick();
                 Form messageBox = null;
                 Assert.True(TestData.PumpUntil(() => (messageBox = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open.GetType().Name == "MessageBoxForm")) != null));
                 messageBox.Invoke((MethodInvoker)messageBox.Close);

@@ -26,7 +26,7 @@ namespace InvoiceFormatter.Tests
         }
 
         [Fact]
-        public void ClosingWithoutSavingDropsTheEditsAndASaveNeedsNoInputFolder()
+        public void ClosingWithoutSavingDropsTheEditsAndASaveNeitherNeedsNorMakesTheInputFolder()
         {
             TestData.SaveSettings(settings => settings.InvoiceDirectoryInput = null);
             using (var form = new SettingForm())
@@ -45,6 +45,15 @@ namespace InvoiceFormatter.Tests
             }
             SettingsManager.Load();
             Assert.Equal("LIC-GESPEICHERT", SettingsManager.ApplicationSettings.LicenseKey);
+
+            string missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            SettingsManager.ApplicationSettings.InvoiceDirectoryInput = missing;
+            using (var form = new SettingForm())
+            {
+                form.Show();
+                TestData.Get<Button>(form, "buttonSave").PerformClick();
+            }
+            Assert.False(Directory.Exists(missing));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using InvoiceFormatter.Components;
 using InvoiceFormatter.Enums;
 using InvoiceFormatter.Forms;
+using InvoiceFormatter.Helpers;
 using InvoiceFormatter.Settings;
 using System.IO;
 using System.Linq;
@@ -24,6 +25,9 @@ namespace InvoiceFormatter.Tests
             TestData.WritePdf(Path.Combine(input, "scan.pdf"));
             using (var form = new MainForm())
             {
+                // A file found before the form is shown is listed by the UI thread only.
+                System.Threading.Thread.Sleep(2500);
+                Assert.Empty(Names(form, "listViewInputFileInfos"));
                 form.Show();
                 Assert.True(TestData.PumpUntil(() => Names(form, "listViewInputFileInfos").SequenceEqual(new[] { "scan.pdf" })));
 
@@ -86,7 +90,7 @@ namespace InvoiceFormatter.Tests
         [Fact]
         public void AChosenFolderIsWatchedListsItsFilesOnceAndIsSaved()
         {
-            TestData.SaveSettings();
+            string old = TestData.SaveSettings();
             string chosen = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "InvoiceFormatterTests", Path.GetRandomFileName())).FullName;
             using (var form = new MainForm())
             {
@@ -107,6 +111,7 @@ namespace InvoiceFormatter.Tests
                 Assert.Equal(chosen, SettingsManager.ApplicationSettings.InvoiceDirectoryInput);
                 Assert.True(TestData.PumpUntil(() => Directory.Exists(Path.Combine(chosen, "WORKING")) && Directory.Exists(Path.Combine(chosen, "OUTPUT"))));
                 TestData.WritePdf(Path.Combine(chosen, "neu.pdf"));
+                TestData.WritePdf(Path.Combine(old, "alt.pdf"));
                 Assert.True(TestData.PumpUntil(() => Names(form, "listViewInputFileInfos").Contains("neu.pdf")));
                 TestData.PumpUntil(() => false, 3);
                 Assert.Equal(new[] { "neu.pdf" }, Names(form, "listViewInputFileInfos"));
@@ -114,6 +119,24 @@ namespace InvoiceFormatter.Tests
                 TestData.Get<ToolStripButton>(form, "saveToolStripButton").PerformClick();
                 SettingsManager.Load();
                 Assert.Equal(chosen, SettingsManager.ApplicationSettings.InvoiceDirectoryInput);
+            }
+        }
+
+        [Fact]
+        public void AWatcherErrorOnAFolderThatIsGoneIsReportedAndEndsNoProcess()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "InvoiceFormatterTests", Path.GetRandomFileName())).FullName;
+            using (var fileWatcherHelper = new FileWatcherHelper(folder))
+            {
+                string message = null;
+                fileWatcherHelper.ProgressMessageInfo += (sender, e) => message = (string)sender;
+                fileWatcherHelper.CreateFileSystemWatcher(false);
+                Directory.Delete(folder);
+
+                typeof(FileWatcherHelper).GetMethod("fileSystemWatcher_Error", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(fileWatcherHelper, new object[] { null, new ErrorEventArgs(new IOException("Netzwerkpfad nicht gefunden")) });
+
+                Assert.EndsWith(folder + " existiert nicht.", message);
             }
         }
     }

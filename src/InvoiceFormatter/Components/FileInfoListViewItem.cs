@@ -260,7 +260,8 @@ namespace InvoiceFormatter.Components
                         info = FileInfo.FullName + " Kein API Schlüssel gefunden";
                         WriteLogMessage(info);
                         RaiseInfo?.Invoke(info, EventArgs.Empty);
-                        RaiseCompleted?.Invoke(this, EventArgs.Empty);
+                        RaiseError?.Invoke(this, EventArgs.Empty);
+                        return;
                     }
 
                     ChatGptAssistantClient chatGptAssistantClient = new ChatGptAssistantClient(SettingsManager.ApplicationSettings.ChatGptApiKeyDecrypted);
@@ -368,7 +369,7 @@ namespace InvoiceFormatter.Components
 
                     case RechnungsartEnum.XRechnung:
                         RaiseCompleted?.Invoke(this, EventArgs.Empty);
-                        destinationPathMoved = Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryOutput, FileInfo.Name.Replace(".pdf", ".xml") ?? "");
+                        destinationPathMoved = Path.Combine(SettingsManager.ApplicationSettings.InvoiceDirectoryOutput, Path.ChangeExtension(FileInfo.Name, ".xml") ?? "");
                         File.Move(FileNameXml, destinationPathMoved);
                         break;
                 }
@@ -394,14 +395,14 @@ namespace InvoiceFormatter.Components
             if (SettingsManager.ApplicationSettings.Recipients == null)
                 SettingsManager.ApplicationSettings.Recipients = new System.Collections.Generic.List<Rechnungsempfaenger>();
             
-            if (SettingsManager.ApplicationSettings.Recipients.Exists(r =>
+            if (SettingsManager.ApplicationSettings.Recipients.Find(r =>
                 r.Firmenname == recipient.Firmenname &&
                 r.Kontaktperson == recipient.Kontaktperson &&
                 r.Strasse == recipient.Strasse &&
                 r.Postleitzahl == recipient.Postleitzahl &&
-                r.Email == recipient.Email))
+                r.Email == recipient.Email) is Rechnungsempfaenger stored)
             {
-                SettingsManager.ApplicationSettings.Recipients.Remove(recipient);
+                SettingsManager.ApplicationSettings.Recipients.Remove(stored);
             }
 
             SettingsManager.ApplicationSettings.Recipients.Add(recipient);

@@ -119,7 +119,7 @@ namespace InvoiceFormatter.Entities
         {
             return Rechnungsinformationen != null &&
                 !string.IsNullOrEmpty(Rechnungsinformationen.Rechnungsnummer) &&
-                DateTime.TryParse(Rechnungsinformationen.Rechnungsdatum, out _) &&
+                DateTime.TryParse(Rechnungsinformationen.Rechnungsdatum, System.Globalization.CultureInfo.CreateSpecificCulture("de-DE"), System.Globalization.DateTimeStyles.None, out _) &&
                 !string.IsNullOrEmpty(Rechnungsinformationen.GesamtBetragBrutto);
         }
     }

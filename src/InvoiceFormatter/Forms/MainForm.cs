@@ -35,6 +35,8 @@ public class MainForm : Form
         // stay after it.
         AddEvents();
         InitializeListViewFileInfos();
+        // InvokeRequired holds only once the handle exists, so it is made before the watchers start.
+        CreateHandle();
 
         // Each watcher is set up on a thread-pool task, so all watcher callbacks arrive off the UI
         // thread. This is why every list update below checks InvokeRequired. The token only stops

@@ -138,13 +138,15 @@ namespace InvoiceFormatter.Helpers
             bool isSaving = false;
             try
             {
-                FileStream fileStream = new FileStream(fullFileName, FileMode.Create, FileAccess.Write);
-                BinaryWriter binaryWriter = new BinaryWriter(fileStream);
+                using (FileStream fileStream = new FileStream(fullFileName, FileMode.Create, FileAccess.Write))
+                {
+                    BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 
-                binaryWriter.Write(arrayToWrite);
-                binaryWriter.Flush();
-                fileStream.Flush();
-                fileStream.Close();
+                    binaryWriter.Write(arrayToWrite);
+                    binaryWriter.Flush();
+                    fileStream.Flush();
+                    fileStream.Close();
+                }
                 isSaving = true;
             }
             catch (Exception ex)

@@ -66,12 +66,11 @@ namespace InvoiceFormatter.Helpers
         }
 
         /// <summary>
-        /// Only an empty path is caught. A path that does not exist makes the FileSystemWatcher
-        /// constructor throw.
+        /// An empty path or one that does not exist is reported and no watcher is made.
         /// </summary>
         public void CreateFileSystemWatcher(bool includeSubdirectories)
         {
-            if (string.IsNullOrEmpty(SourceUncPath))
+            if (string.IsNullOrEmpty(SourceUncPath) || !Directory.Exists(SourceUncPath))
             {
                 ProgressMessageInfo?.Invoke(String.Format("{0} {1} existiert nicht.", DateTime.Now, SourceUncPath), EventArgs.Empty);
                 return;
@@ -121,12 +120,13 @@ namespace InvoiceFormatter.Helpers
         }
 
         /// <summary>
-        /// The replacement watcher is always created without subdirectories. The one-second sleep
-        /// blocks the thread that raised the error.
+        /// The failed watcher is disposed. The replacement is always created without
+        /// subdirectories. The one-second sleep blocks the thread that raised the error.
         /// </summary>
         void fileSystemWatcher_Error(object sender, ErrorEventArgs e)
         {
             ProgressMessageInfo?.Invoke(String.Format("{0} Es wurd eine Ausnahme '{1}' ausgelöst. Der FileWatcher wird neu gestartet.", DateTime.Now, e.GetException()), EventArgs.Empty);
+            fileSystemWatcher?.Dispose();
             fileSystemWatcher = null;
             Thread.Sleep(new TimeSpan(0, 0, 0, 1));
             CreateFileSystemWatcher(false);

@@ -18,8 +18,8 @@ namespace InvoiceFormatter.Helpers
         {
             if (kiInvoice == null)
                 throw new ArgumentNullException("Keine Rechnungsdatei gefunden!");
-            // An unparsable date silently becomes DateTime.MinValue.
-            DateTime.TryParse(kiInvoice.Rechnungsinformationen.Rechnungsdatum, out DateTime rechnungsdatum);
+            // Read as a German date, e.g. "15.12.2026"; an unparsable date throws.
+            DateTime rechnungsdatum = DateTime.Parse(kiInvoice.Rechnungsinformationen.Rechnungsdatum, System.Globalization.CultureInfo.CreateSpecificCulture("de-DE"));
             // Spaces are removed from the number, so "RE 12 34" becomes "RE1234". The currency is
             // always EUR.
             EInvoice = InvoiceDescriptor.CreateInvoice(kiInvoice.Rechnungsinformationen.Rechnungsnummer?.Replace(" ", ""), rechnungsdatum, CurrencyCodes.EUR, "");
@@ -59,7 +59,7 @@ namespace InvoiceFormatter.Helpers
             // Hinweis: In einigen Dokumententypen erfolgt die Pflichtangabe des Rechnungslegungszeitraum bzw. des Leistungszeitraums.
             //          Die falsche Angabe oder das Fehlen der jeweiligen Angabe führt in diesem Fall zur Rückweisung der Rechnung."
             // Quelle: https://de.wikipedia.org/wiki/Rechnungslegungszeitraum,_Leistungszeitraum
-            if (DateTime.TryParse(kiInvoice.Rechnungsinformationen.Leistungsdatum, out DateTime leistungsdatum))
+            if (DateTime.TryParse(kiInvoice.Rechnungsinformationen.Leistungsdatum, System.Globalization.CultureInfo.CreateSpecificCulture("de-DE"), System.Globalization.DateTimeStyles.None, out DateTime leistungsdatum))
             {
                 EInvoice.ActualDeliveryDate = leistungsdatum;
             }
@@ -136,7 +136,9 @@ namespace InvoiceFormatter.Helpers
             if (kiInvoice.Rechnungsempfaenger.Steuernummer != null)
             {
                 EInvoice.AddBuyerTaxRegistration(kiInvoice.Rechnungsempfaenger.Steuernummer, TaxRegistrationSchemeID.FC);
-                EInvoice.SetBuyerElectronicAddress(kiInvoice.Rechnungsempfaenger.Steuernummer, ElectronicAddressSchemeIdentifiers.DeWirtschaftsIdNr);
+                // A Leitweg-ID set above stays the buyer's electronic address.
+                if (EInvoice.BuyerElectronicAddress == null)
+                    EInvoice.SetBuyerElectronicAddress(kiInvoice.Rechnungsempfaenger.Steuernummer, ElectronicAddressSchemeIdentifiers.DeWirtschaftsIdNr);
             }
             if (kiInvoice.Rechnungsempfaenger.Umsatzsteuernummer != null)
             {
@@ -155,13 +157,12 @@ namespace InvoiceFormatter.Helpers
                 if (String.IsNullOrEmpty(pos.Positionstext?.Replace("null", "").Trim()) ||
                     String.IsNullOrEmpty(pos.Gesamtpreis?.Replace("null", "").Trim()))
                     continue;
-                // Without AllowLeadingSign a minus sign fails to parse, so "-5,00 EUR" becomes 0.
-                // Any unparsable price is 0 too.
-                decimal.TryParse(pos.Einzelpreis?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal singlePrice);
-                decimal.TryParse(pos.Gesamtpreis?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal linetotalAmount);
-                // Uses the current culture and the default number style, unlike the prices.
-                // Failure gives 0.
-                decimal.TryParse(pos.Anzahl, out decimal anzahl);
+                // A leading minus sign is allowed, so a discount "-5,00 EUR" gives -5. Any
+                // unparsable price is 0.
+                decimal.TryParse(pos.Einzelpreis?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal singlePrice);
+                decimal.TryParse(pos.Gesamtpreis?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal linetotalAmount);
+                // Uses the default number style in German format, so "2,5" is 2.5. Failure gives 0.
+                decimal.TryParse(pos.Anzahl, System.Globalization.NumberStyles.Number, provider, out decimal anzahl);
                 var g = new GlobalID(GlobalIDSchemeIdentifiers.Unknown, n.ToString());
                 // Every line is fixed to standard category S at 19 percent, independent of the tax
                 // totals read below.
@@ -197,27 +198,27 @@ namespace InvoiceFormatter.Helpers
             // total and amount due, so no charges, allowances or prepayment are recorded.
             EInvoice.SetTotals(summeNettoBetrag, null, null, summeNettoBetrag, taxAmountA, grandTotalAmount, null, grandTotalAmount, null);
 
-            // Parsed with the current culture and without removing "EUR", so "19,00 EUR" counts in
-            // the sum above but adds no tax line here.
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerOhne, out decimal nullUmsatzSteuer))
+            // Parsed like the sums above, so "19,00 EUR" adds a tax line too. The basis of the
+            // reduced and the standard rate is their tax amount divided by the rate.
+            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerOhne?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal nullUmsatzSteuer))
             {
                 EInvoice.AddApplicableTradeTax(nullUmsatzSteuer, 0, nullUmsatzSteuer, TaxTypes.VAT);
             }
 
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerGemindert, out decimal gemindertUmsatzSteuer))
+            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerGemindert?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal gemindertUmsatzSteuer))
             {
-                EInvoice.AddApplicableTradeTax(gemindertUmsatzSteuer, 7, gemindertUmsatzSteuer, TaxTypes.VAT);
+                EInvoice.AddApplicableTradeTax(Math.Round(gemindertUmsatzSteuer * 100 / 7, 2), 7, gemindertUmsatzSteuer, TaxTypes.VAT);
             }
 
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard, out decimal standardUmsatzSteuer))
+            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal standardUmsatzSteuer))
             {
-                EInvoice.AddApplicableTradeTax(standardUmsatzSteuer, 19, standardUmsatzSteuer, TaxTypes.VAT);
+                EInvoice.AddApplicableTradeTax(Math.Round(standardUmsatzSteuer * 100 / 19, 2), 19, standardUmsatzSteuer, TaxTypes.VAT);
             }
         }
 
         /// <summary>
-        /// Returns null when the file is missing. Otherwise it replaces EInvoice and needs at least
-        /// one creditor account, since index 0 is read.
+        /// Returns null when the file is missing. Otherwise it replaces EInvoice and uses the first
+        /// creditor account, or returns null when there is none.
         /// </summary>
         public Bitmap GetQrCodeFromXml(string xmlFilePathAndName)
         {
@@ -225,6 +226,8 @@ namespace InvoiceFormatter.Helpers
             if (!File.Exists(xmlFilePathAndName))
                 return null;
             EInvoice = InvoiceDescriptor.Load(xmlFilePathAndName);
+            if (EInvoice.CreditorBankAccounts.Count == 0)
+                return null;
             return SepaQrCodeHelper.CreateQrCode(EInvoice.Seller.Name, EInvoice.CreditorBankAccounts[0].IBAN, EInvoice.CreditorBankAccounts[0].BIC, EInvoice.GrandTotalAmount.ToString(), EInvoice.InvoiceNo + " " + EInvoice.Buyer.Name);
         }
 

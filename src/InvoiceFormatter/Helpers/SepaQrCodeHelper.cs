@@ -21,7 +21,7 @@ namespace InvoiceFormatter.Helpers
             try
             {
                 // Erstelle den SEPA-EPC-Datenstring
-                string epcData = $"BCD\n001\n1\nSCT\n{recipientName}\n{iban}\n{bic}\n{purpose}\nEUR\n{amount}";
+                string epcData = $"BCD\n001\n1\nSCT\n{bic}\n{recipientName}\n{iban}\nEUR{amount?.Replace(',', '.')}\n\n\n{purpose}";
 
                 // Verwende QRCoder, um den QR-Code zu erstellen
                 using (var qrGenerator = new QRCodeGenerator())

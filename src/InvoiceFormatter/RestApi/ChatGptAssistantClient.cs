@@ -44,11 +44,11 @@ namespace InvoiceFormatter.RestApi
 
                 ThreadCreationOptions options = new ThreadCreationOptions();
                 options.InitialMessages.Add(promptMessage);
-                ThreadRun runResult = assistantClient.CreateThreadAndRun(AssistantId, options);
+                ThreadRun runResult = (await assistantClient.CreateThreadAndRunAsync(AssistantId, options)).Value;
                 while (true)
                 {
                     // Wait one second
-                    Thread.Sleep(TimeSpan.FromSeconds(1));
+                    await Task.Delay(TimeSpan.FromSeconds(1));
 
                     var run = (await assistantClient.GetRunAsync(runResult.ThreadId, runResult.Id)).Value;
 

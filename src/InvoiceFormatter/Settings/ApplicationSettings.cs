@@ -35,6 +35,7 @@ namespace InvoiceFormatter.Settings
        
         public string InvoiceDirectoryInput { get; set; }
 
+        [Newtonsoft.Json.JsonIgnore]
         public string InvoiceDirectoryWorking
         {
             get
@@ -48,6 +49,7 @@ namespace InvoiceFormatter.Settings
                 return foldername;
             }
         }
+        [Newtonsoft.Json.JsonIgnore]
         public string InvoiceDirectoryOutput
         {
             get
