@@ -124,9 +124,12 @@ namespace iText.Kernel.Pdf
     public class PdfName : PdfObject
     {
         public static readonly PdfName Names = new("Names"), EmbeddedFiles = new("EmbeddedFiles"), EF = new("EF"), F = new("F");
+        public static readonly PdfName Subtype = new("Subtype"), Image = new("Image");
         internal readonly string Key;
         public PdfName(string name) : base(null) { Key = name.StartsWith("/") ? name : "/" + name; }
         public override string ToString() => Key.Substring(1);
+        public override bool Equals(object obj) => obj is PdfName n && n.Key == Key;
+        public override int GetHashCode() => Key.GetHashCode();
     }
 
     public class PdfString : PdfObject
@@ -147,6 +150,7 @@ namespace iText.Kernel.Pdf
         public PdfDictionary GetAsDictionary(PdfName key) => Get(key) as PdfDictionary;
         public PdfArray GetAsArray(PdfName key) => Get(key) as PdfArray;
         public PdfStream GetAsStream(PdfName key) => Get(key) as PdfStream;
+        public PdfName GetAsName(PdfName key) => Get(key) as PdfName;
         public PdfObject Put(PdfName key, PdfObject value)
         {
             Dict.Elements[key.Key] = value is PdfName n ? new S.PdfName(n.Key) : value.Ref();
@@ -215,6 +219,45 @@ namespace iText.Kernel.Pdf.Filespec
             if (afRelationship != null) spec.Elements["/AFRelationship"] = new S.PdfName(afRelationship.Key);
             d.Internals.AddObject(spec);
             return new PdfFileSpec(new PdfDictionary(spec));
+        }
+    }
+}
+
+namespace iText.Kernel.Pdf.Xobject
+{
+    using System.Drawing;
+    using System.Drawing.Imaging;
+    using System.Runtime.InteropServices;
+    using iText.Kernel.Pdf;
+
+    public class PdfImageXObject
+    {
+        readonly PdfStream stream;
+        public PdfImageXObject(PdfStream stream) { this.stream = stream; }
+
+        // JPEG data comes back as is; 8-bit RGB or gray pixel data comes back as a PNG.
+        public byte[] GetImageBytes()
+        {
+            var e = stream.Dict.Elements;
+            if ((PdfObject.Wrap(e["/Filter"])?.ToString() ?? "").Contains("DCT")) return stream.GetBytes();
+            string space = PdfObject.Wrap(e["/ColorSpace"])?.ToString();
+            int w = e.GetInteger("/Width"), h = e.GetInteger("/Height"), n = space == "DeviceRGB" ? 3 : space == "DeviceGray" ? 1 : 0;
+            byte[] data = n == 0 || e.GetInteger("/BitsPerComponent") != 8 ? null : stream.GetBytes();
+            if (data == null || data.Length < w * h * n) throw new PdfException("Image not supported: " + space);
+            using var bitmap = new Bitmap(w, h, PixelFormat.Format24bppRgb);
+            var bits = bitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            var row = new byte[bits.Stride];
+            for (int y = 0; y < h; y++)
+            {
+                // GDI+ keeps the channels as BGR; a gray value fills all three.
+                for (int x = 0; x < w; x++)
+                    for (int c = 0; c < 3; c++) row[x * 3 + c] = data[(y * w + x) * n + (n == 3 ? 2 - c : 0)];
+                Marshal.Copy(row, 0, bits.Scan0 + y * bits.Stride, row.Length);
+            }
+            bitmap.UnlockBits(bits);
+            var png = new MemoryStream();
+            bitmap.Save(png, ImageFormat.Png);
+            return png.ToArray();
         }
     }
 }

@@ -1,5 +1,6 @@
 using InvoiceFormatter.Helpers;
 using PdfSharp.Pdf.IO;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -44,6 +45,9 @@ namespace InvoiceFormatter.Tests
 
             string scanPdf = TestData.WriteScanPdf(TempPath("scan.pdf"), "Invoice Total 4711");
             Assert.Contains("Invoice Total 4711", PdfHelper.ExtractTextFromPdf(File.ReadAllBytes(scanPdf), scanPdf));
+            // A scan whose image is stored as raw (Flate) pixel data instead of JPEG.
+            string rawScanPdf = TestData.WriteScanPdf(Path.Combine(Path.GetDirectoryName(scanPdf), "rawscan.pdf"), "Invoice Total 4712", ImageFormat.Png);
+            Assert.Contains("Invoice Total 4712", PdfHelper.ExtractTextFromPdf(File.ReadAllBytes(rawScanPdf), rawScanPdf));
             Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(scanPdf), "*.tiff"));
         }
 

@@ -89,16 +89,17 @@ A-2; Material; 2,5; 46,85; 117,13";
             return path;
         }
 
-        /// <summary>Writes a one-page PDF whose page is only a JPEG image of the text, like a scan.</summary>
-        public static string WriteScanPdf(string path, string text)
+        /// <summary>Writes a one-page PDF whose page is only an image of the text, like a scan: a JPEG, or
+        /// with ImageFormat.Png an RGB image without alpha that PDFsharp stores as Flate pixel data.</summary>
+        public static string WriteScanPdf(string path, string text, ImageFormat format = null)
         {
             var stream = new MemoryStream();
-            using (var bitmap = new Bitmap(1240, 1754))
+            using (var bitmap = new Bitmap(1240, 1754, PixelFormat.Format24bppRgb))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
                 graphics.Clear(Color.White);
                 graphics.DrawString(text, new Font("DejaVu Sans", 24), Brushes.Black, 60, 60);
-                bitmap.Save(stream, ImageFormat.Jpeg);
+                bitmap.Save(stream, format ?? ImageFormat.Jpeg);
             }
             var document = new PdfSharp.Pdf.PdfDocument();
             XGraphics.FromPdfPage(document.AddPage()).DrawImage(XImage.FromStream(stream), 0, 0, 595, 842);

@@ -9,6 +9,7 @@ namespace InvoiceFormatter.Helpers
     using iText.Kernel.Pdf.Canvas.Parser;
     using iText.Kernel.Pdf.Canvas.Parser.Listener;
     using iText.Kernel.Pdf.Filespec;
+    using iText.Kernel.Pdf.Xobject;
     using iText.Kernel.Utils;
 
     /// <summary>
@@ -22,7 +23,7 @@ namespace InvoiceFormatter.Helpers
             if (!fileInfo.Exists)
                 return;
             // Without a target, the extension is swapped: "C:\in\r.pdf" becomes "C:\in\r.xml".
-            var xmlFile = string.IsNullOrEmpty(targetXmlFile) ? fileInfo.FullName.Replace(fileInfo.Extension, ".xml") : targetXmlFile;
+            var xmlFile = string.IsNullOrEmpty(targetXmlFile) ? Path.ChangeExtension(fileInfo.FullName, ".xml") : targetXmlFile;
             // Polls every 5 seconds with no upper bound, so the call blocks for as long as the
             // target stays locked.
             while (FileHelper.IsFileLocked(xmlFile))
@@ -289,6 +290,7 @@ namespace InvoiceFormatter.Helpers
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
 
             try
@@ -351,7 +353,7 @@ namespace InvoiceFormatter.Helpers
         }
 
         /// <summary>
-        /// Extrahiert die Tiff-Bilder einer PDF Datei
+        /// Extrahiert die Bilder einer PDF Datei in Dateien mit der Endung .tiff
         /// </summary>
         /// <param name="byteArray"></param>
         /// <param name="fileName"></param>
@@ -369,12 +371,14 @@ namespace InvoiceFormatter.Helpers
                 for (int i = 1; i <= pdfdocument.GetNumberOfPdfObjects(); i++)
                 {
                     pdfobject = pdfdocument.GetPdfObject(i);
-                    if (pdfobject != null && pdfobject.IsStream())
+                    // Only image XObjects are written; content, font and other streams are skipped.
+                    if (pdfobject != null && pdfobject.IsStream() && PdfName.Image.Equals(((PdfStream)pdfobject).GetAsName(PdfName.Subtype)))
                     {
                         byte[] bytes;
                         try
                         {
-                            bytes = ((PdfStream)pdfobject).GetBytes();
+                            // JPEG data comes as is, raw pixel data as a PNG.
+                            bytes = new PdfImageXObject((PdfStream)pdfobject).GetImageBytes();
                         }
                         catch (iText.Kernel.Exceptions.PdfException)
                         {
@@ -383,7 +387,7 @@ namespace InvoiceFormatter.Helpers
 
                         if (bytes.Length > 48)
                         {
-                            MemoryStream imagestream = new MemoryStream(bytes);
+                            using MemoryStream imagestream = new MemoryStream(bytes);
                             FileInfo fi = new FileInfo(fileName);
                             // The suffix is the object number plus one: "C:\in\r.pdf" with object
                             // 5 gives "C:\in\r(6).tiff". The ".pdf" match is case-sensitive, so
@@ -392,7 +396,7 @@ namespace InvoiceFormatter.Helpers
 
                             // FileMode.Create overwrites a file of the same name left by an
                             // earlier call.
-                            FileStream outfile = new FileStream(_filepath, FileMode.Create, FileAccess.Write);
+                            using FileStream outfile = new FileStream(_filepath, FileMode.Create, FileAccess.Write);
                             imagestream.WriteTo(outfile);
                             fileInfos.Add(new FileInfo(_filepath));
                             tempLength.Add(bytes.Length);
