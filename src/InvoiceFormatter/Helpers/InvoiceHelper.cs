@@ -186,9 +186,9 @@ namespace InvoiceFormatter.Helpers
             }
 
             decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragNetto?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal summeNettoBetrag);
-            decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerOhne?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAZero);
-            decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerGemindert?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAReduced);
-            decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAStandard);
+            bool hasTaxAmountAZero = decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerOhne?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAZero);
+            bool hasTaxAmountAReduced = decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerGemindert?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAReduced);
+            bool hasTaxAmountAStandard = decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal taxAmountAStandard);
             // Total tax is the sum of the zero, reduced and standard buckets. A missing or
             // unparsable bucket counts as 0.
             decimal taxAmountA = taxAmountAZero + taxAmountAReduced + taxAmountAStandard;
@@ -198,21 +198,21 @@ namespace InvoiceFormatter.Helpers
             // total and amount due, so no charges, allowances or prepayment are recorded.
             EInvoice.SetTotals(summeNettoBetrag, null, null, summeNettoBetrag, taxAmountA, grandTotalAmount, null, grandTotalAmount, null);
 
-            // Parsed like the sums above, so "19,00 EUR" adds a tax line too. The basis of the
+            // Each bucket parsed above adds a tax line, so "19,00 EUR" does too. The basis of the
             // reduced and the standard rate is their tax amount divided by the rate.
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerOhne?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal nullUmsatzSteuer))
+            if (hasTaxAmountAZero)
             {
-                EInvoice.AddApplicableTradeTax(nullUmsatzSteuer, 0, nullUmsatzSteuer, TaxTypes.VAT);
+                EInvoice.AddApplicableTradeTax(taxAmountAZero, 0, taxAmountAZero, TaxTypes.VAT);
             }
 
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerGemindert?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal gemindertUmsatzSteuer))
+            if (hasTaxAmountAReduced)
             {
-                EInvoice.AddApplicableTradeTax(Math.Round(gemindertUmsatzSteuer * 100 / 7, 2), 7, gemindertUmsatzSteuer, TaxTypes.VAT);
+                EInvoice.AddApplicableTradeTax(Math.Round(taxAmountAReduced * 100 / 7, 2), 7, taxAmountAReduced, TaxTypes.VAT);
             }
 
-            if (decimal.TryParse(kiInvoice.Rechnungsinformationen.GesamtBetragUmsatzsteuerStandard?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal standardUmsatzSteuer))
+            if (hasTaxAmountAStandard)
             {
-                EInvoice.AddApplicableTradeTax(Math.Round(standardUmsatzSteuer * 100 / 19, 2), 19, standardUmsatzSteuer, TaxTypes.VAT);
+                EInvoice.AddApplicableTradeTax(Math.Round(taxAmountAStandard * 100 / 19, 2), 19, taxAmountAStandard, TaxTypes.VAT);
             }
         }
 
