@@ -14,7 +14,7 @@ namespace s2industries.ZUGFeRD
             Ram = "urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:100",
             Udt = "urn:un:unece:uncefact:data:standard:UnqualifiedDataType:100",
             Qdt = "urn:un:unece:uncefact:data:standard:QualifiedDataType:100";
-        static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
         public string InvoiceNo { get; set; }
         public DateTime? InvoiceDate { get; set; }
@@ -94,33 +94,33 @@ namespace s2industries.ZUGFeRD
         static string Eas(ElectronicAddressSchemeIdentifiers s) => s == ElectronicAddressSchemeIdentifiers.EM ? "EM" : ((int)s).ToString("0000");
 
         // Element in the ram namespace, or null (left out) when the value is null or blank.
-        static XElement A(string name, object value, params object[] attrs)
+        static XElement Element(string name, object value, params object[] attrs)
             => value == null || value is string s && string.IsNullOrWhiteSpace(s) ? null : new XElement(Ram + name, attrs, value);
 
         // Wrapper element, left out when it ends up without children.
-        static XElement W(string name, params object[] content)
+        static XElement Wrapper(string name, params object[] content)
         {
             var e = new XElement(Ram + name, content);
             return e.HasElements ? e : null;
         }
 
-        static string Amt(decimal? d) => d?.ToString("0.00", Inv);
-        static string Num(decimal? d) => d?.ToString("0.00##", Inv);
+        static string Amt(decimal? d) => d?.ToString("0.00", Invariant);
+        static string Num(decimal? d) => d?.ToString("0.00##", Invariant);
 
         static XElement Date(string name, DateTime? d)
-            => d == null ? null : new XElement(Ram + name, new XElement(Udt + "DateTimeString", new XAttribute("format", "102"), d.Value.ToString("yyyyMMdd", Inv)));
+            => d == null ? null : new XElement(Ram + name, new XElement(Udt + "DateTimeString", new XAttribute("format", "102"), d.Value.ToString("yyyyMMdd", Invariant)));
 
-        static XElement PartyX(string name, Party p, Contact c, ElectronicAddress e, List<TaxRegistration> regs) => p == null ? null : new XElement(Ram + name,
-            A("ID", p.ID?.ID),
-            A("Name", p.Name),
-            c == null ? null : W("DefinedTradeContact", A("PersonName", c.Name), A("DepartmentName", c.OrgUnit),
-                W("TelephoneUniversalCommunication", A("CompleteNumber", c.PhoneNo)),
-                W("FaxUniversalCommunication", A("CompleteNumber", c.FaxNo)),
-                W("EmailURIUniversalCommunication", A("URIID", c.EmailAddress))),
-            new XElement(Ram + "PostalTradeAddress", A("PostcodeCode", p.Postcode), A("LineOne", p.Street), A("CityName", p.City),
-                p.Country == CountryCodes.Unknown ? null : A("CountryID", p.Country)),
-            e == null ? null : W("URIUniversalCommunication", A("URIID", e.Address, new XAttribute("schemeID", Eas(e.SchemeID)))),
-            regs.Select(r => W("SpecifiedTaxRegistration", A("ID", r.No, new XAttribute("schemeID", r.SchemeID)))));
+        static XElement PartyElement(string name, Party party, Contact contact, ElectronicAddress address, List<TaxRegistration> registrations) => party == null ? null : new XElement(Ram + name,
+            Element("ID", party.ID?.ID),
+            Element("Name", party.Name),
+            contact == null ? null : Wrapper("DefinedTradeContact", Element("PersonName", contact.Name), Element("DepartmentName", contact.OrgUnit),
+                Wrapper("TelephoneUniversalCommunication", Element("CompleteNumber", contact.PhoneNo)),
+                Wrapper("FaxUniversalCommunication", Element("CompleteNumber", contact.FaxNo)),
+                Wrapper("EmailURIUniversalCommunication", Element("URIID", contact.EmailAddress))),
+            new XElement(Ram + "PostalTradeAddress", Element("PostcodeCode", party.Postcode), Element("LineOne", party.Street), Element("CityName", party.City),
+                party.Country == CountryCodes.Unknown ? null : Element("CountryID", party.Country)),
+            address == null ? null : Wrapper("URIUniversalCommunication", Element("URIID", address.Address, new XAttribute("schemeID", Eas(address.SchemeID)))),
+            registrations.Select(r => Wrapper("SpecifiedTaxRegistration", Element("ID", r.No, new XAttribute("schemeID", r.SchemeID)))));
 
         public void Save(string path, ZUGFeRDVersion version, Profile profile)
         {
@@ -129,39 +129,39 @@ namespace s2industries.ZUGFeRD
                 new XAttribute(XNamespace.Xmlns + "rsm", Rsm), new XAttribute(XNamespace.Xmlns + "ram", Ram),
                 new XAttribute(XNamespace.Xmlns + "udt", Udt), new XAttribute(XNamespace.Xmlns + "qdt", Qdt),
                 new XElement(Rsm + "ExchangedDocumentContext",
-                    W("BusinessProcessSpecifiedDocumentContextParameter", A("ID", BusinessProcess)),
-                    new XElement(Ram + "GuidelineSpecifiedDocumentContextParameter", A("ID", Guideline(profile)))),
-                new XElement(Rsm + "ExchangedDocument", A("ID", InvoiceNo), A("Name", Name), A("TypeCode", (int)Type), Date("IssueDateTime", InvoiceDate)),
+                    Wrapper("BusinessProcessSpecifiedDocumentContextParameter", Element("ID", BusinessProcess)),
+                    new XElement(Ram + "GuidelineSpecifiedDocumentContextParameter", Element("ID", Guideline(profile)))),
+                new XElement(Rsm + "ExchangedDocument", Element("ID", InvoiceNo), Element("Name", Name), Element("TypeCode", (int)Type), Date("IssueDateTime", InvoiceDate)),
                 new XElement(Rsm + "SupplyChainTradeTransaction",
                     TradeLineItems.Select(li => new XElement(Ram + "IncludedSupplyChainTradeLineItem",
-                        new XElement(Ram + "AssociatedDocumentLineDocument", A("LineID", li.LineID)),
-                        new XElement(Ram + "SpecifiedTradeProduct", A("GlobalID", li.GlobalID?.ID), A("SellerAssignedID", li.SellerAssignedID),
-                            A("Name", li.Name), A("Description", li.Description)),
-                        new XElement(Ram + "SpecifiedLineTradeAgreement", W("NetPriceProductTradePrice", A("ChargeAmount", Num(li.NetUnitPrice)))),
-                        new XElement(Ram + "SpecifiedLineTradeDelivery", A("BilledQuantity", Num(li.BilledQuantity), new XAttribute("unitCode", li.UnitCode))),
+                        new XElement(Ram + "AssociatedDocumentLineDocument", Element("LineID", li.LineID)),
+                        new XElement(Ram + "SpecifiedTradeProduct", Element("GlobalID", li.GlobalID?.ID), Element("SellerAssignedID", li.SellerAssignedID),
+                            Element("Name", li.Name), Element("Description", li.Description)),
+                        new XElement(Ram + "SpecifiedLineTradeAgreement", Wrapper("NetPriceProductTradePrice", Element("ChargeAmount", Num(li.NetUnitPrice)))),
+                        new XElement(Ram + "SpecifiedLineTradeDelivery", Element("BilledQuantity", Num(li.BilledQuantity), new XAttribute("unitCode", li.UnitCode))),
                         new XElement(Ram + "SpecifiedLineTradeSettlement",
-                            new XElement(Ram + "ApplicableTradeTax", A("TypeCode", li.TaxType), A("CategoryCode", li.TaxCategoryCode), A("RateApplicablePercent", Num(li.TaxPercent))),
-                            W("SpecifiedTradeSettlementLineMonetarySummation", A("LineTotalAmount", Amt(li.LineTotalAmount)))))),
-                    new XElement(Ram + "ApplicableHeaderTradeAgreement", A("BuyerReference", ReferenceOrderNo),
-                        PartyX("SellerTradeParty", Seller, SellerContact, SellerElectronicAddress, SellerTaxRegistration),
-                        PartyX("BuyerTradeParty", Buyer, BuyerContact, BuyerElectronicAddress, BuyerTaxRegistration)),
+                            new XElement(Ram + "ApplicableTradeTax", Element("TypeCode", li.TaxType), Element("CategoryCode", li.TaxCategoryCode), Element("RateApplicablePercent", Num(li.TaxPercent))),
+                            Wrapper("SpecifiedTradeSettlementLineMonetarySummation", Element("LineTotalAmount", Amt(li.LineTotalAmount)))))),
+                    new XElement(Ram + "ApplicableHeaderTradeAgreement", Element("BuyerReference", ReferenceOrderNo),
+                        PartyElement("SellerTradeParty", Seller, SellerContact, SellerElectronicAddress, SellerTaxRegistration),
+                        PartyElement("BuyerTradeParty", Buyer, BuyerContact, BuyerElectronicAddress, BuyerTaxRegistration)),
                     new XElement(Ram + "ApplicableHeaderTradeDelivery", Date("OccurrenceDateTime", ActualDeliveryDate) is XElement occ ? new XElement(Ram + "ActualDeliverySupplyChainEvent", occ) : null),
                     new XElement(Ram + "ApplicableHeaderTradeSettlement",
-                        A("PaymentReference", PaymentReference),
-                        A("InvoiceCurrencyCode", Currency),
-                        accounts.Select(b => W("SpecifiedTradeSettlementPaymentMeans", A("TypeCode", (int?)PaymentMeans?.TypeCode),
-                            W("PayeePartyCreditorFinancialAccount", A("IBANID", b?.IBAN), A("AccountName", b?.Name)),
-                            W("PayeeSpecifiedCreditorFinancialInstitution", A("BICID", b?.BIC)))),
-                        Taxes.Select(t => new XElement(Ram + "ApplicableTradeTax", A("CalculatedAmount", Amt(t.TaxAmount)), A("TypeCode", t.TypeCode),
-                            A("BasisAmount", Amt(t.BasisAmount)), A("CategoryCode", t.CategoryCode), A("RateApplicablePercent", Num(t.Percent)))),
+                        Element("PaymentReference", PaymentReference),
+                        Element("InvoiceCurrencyCode", Currency),
+                        accounts.Select(b => Wrapper("SpecifiedTradeSettlementPaymentMeans", Element("TypeCode", (int?)PaymentMeans?.TypeCode),
+                            Wrapper("PayeePartyCreditorFinancialAccount", Element("IBANID", b?.IBAN), Element("AccountName", b?.Name)),
+                            Wrapper("PayeeSpecifiedCreditorFinancialInstitution", Element("BICID", b?.BIC)))),
+                        Taxes.Select(t => new XElement(Ram + "ApplicableTradeTax", Element("CalculatedAmount", Amt(t.TaxAmount)), Element("TypeCode", t.TypeCode),
+                            Element("BasisAmount", Amt(t.BasisAmount)), Element("CategoryCode", t.CategoryCode), Element("RateApplicablePercent", Num(t.Percent)))),
                         new XElement(Ram + "SpecifiedTradeSettlementHeaderMonetarySummation",
-                            A("LineTotalAmount", Amt(LineTotalAmount)), A("ChargeTotalAmount", Amt(ChargeTotalAmount)),
-                            A("AllowanceTotalAmount", Amt(AllowanceTotalAmount)), A("TaxBasisTotalAmount", Amt(TaxBasisAmount)),
-                            A("TaxTotalAmount", Amt(TaxTotalAmount), new XAttribute("currencyID", Currency)), A("RoundingAmount", Amt(RoundingAmount)),
-                            A("GrandTotalAmount", Amt(GrandTotalAmount)), A("TotalPrepaidAmount", Amt(TotalPrepaidAmount)),
-                            A("DuePayableAmount", Amt(DuePayableAmount))),
+                            Element("LineTotalAmount", Amt(LineTotalAmount)), Element("ChargeTotalAmount", Amt(ChargeTotalAmount)),
+                            Element("AllowanceTotalAmount", Amt(AllowanceTotalAmount)), Element("TaxBasisTotalAmount", Amt(TaxBasisAmount)),
+                            Element("TaxTotalAmount", Amt(TaxTotalAmount), new XAttribute("currencyID", Currency)), Element("RoundingAmount", Amt(RoundingAmount)),
+                            Element("GrandTotalAmount", Amt(GrandTotalAmount)), Element("TotalPrepaidAmount", Amt(TotalPrepaidAmount)),
+                            Element("DuePayableAmount", Amt(DuePayableAmount))),
                         ReceivableSpecifiedTradeAccountingAccounts.Select(a => new XElement(Ram + "ReceivableSpecifiedTradeAccountingAccount",
-                            A("ID", a.ID), A("TypeCode", (int)a.TypeCode)))))));
+                            Element("ID", a.ID), Element("TypeCode", (int)a.TypeCode)))))));
             doc.Save(path);
         }
 
@@ -171,59 +171,59 @@ namespace s2industries.ZUGFeRD
         }
 
         // Follows a path of local names ("A/B/C"), taking the first match at each step.
-        static XElement E(XElement e, string path)
-            => path.Split('/').Aggregate(e, (c, n) => c?.Elements().FirstOrDefault(k => k.Name.LocalName == n));
+        static XElement FindElement(XElement e, string path)
+            => path.Split('/').Aggregate(e, (current, name) => current?.Elements().FirstOrDefault(child => child.Name.LocalName == name));
 
-        static string S(XElement e, string path) => E(e, path)?.Value;
-        static decimal? D(XElement e, string path) => S(e, path) is string s ? decimal.Parse(s, Inv) : (decimal?)null;
-        static DateTime? Dt(XElement e, string path)
-            => S(e, path + "/DateTimeString") is string s ? DateTime.ParseExact(s, "yyyyMMdd", Inv) : (DateTime?)null;
+        static string ReadText(XElement e, string path) => FindElement(e, path)?.Value;
+        static decimal? ReadDecimal(XElement e, string path) => ReadText(e, path) is string s ? decimal.Parse(s, Invariant) : (decimal?)null;
+        static DateTime? ReadDate(XElement e, string path)
+            => ReadText(e, path + "/DateTimeString") is string s ? DateTime.ParseExact(s, "yyyyMMdd", Invariant) : (DateTime?)null;
 
         static Party ReadParty(XElement p) => p == null ? null : new Party
         {
-            ID = S(p, "ID") is string id ? new GlobalID(GlobalIDSchemeIdentifiers.Unknown, id) : null,
-            Name = S(p, "Name"),
-            Street = S(p, "PostalTradeAddress/LineOne"),
-            Postcode = S(p, "PostalTradeAddress/PostcodeCode"),
-            City = S(p, "PostalTradeAddress/CityName"),
-            Country = Enum.TryParse(S(p, "PostalTradeAddress/CountryID"), out CountryCodes c) ? c : CountryCodes.Unknown,
+            ID = ReadText(p, "ID") is string id ? new GlobalID(GlobalIDSchemeIdentifiers.Unknown, id) : null,
+            Name = ReadText(p, "Name"),
+            Street = ReadText(p, "PostalTradeAddress/LineOne"),
+            Postcode = ReadText(p, "PostalTradeAddress/PostcodeCode"),
+            City = ReadText(p, "PostalTradeAddress/CityName"),
+            Country = Enum.TryParse(ReadText(p, "PostalTradeAddress/CountryID"), out CountryCodes c) ? c : CountryCodes.Unknown,
         };
 
         public static InvoiceDescriptor Load(Stream stream)
         {
             var root = XDocument.Load(stream).Root;
-            var tx = E(root, "SupplyChainTradeTransaction");
-            var agreement = E(tx, "ApplicableHeaderTradeAgreement");
-            var settlement = E(tx, "ApplicableHeaderTradeSettlement");
-            var d = new InvoiceDescriptor
+            var tx = FindElement(root, "SupplyChainTradeTransaction");
+            var agreement = FindElement(tx, "ApplicableHeaderTradeAgreement");
+            var settlement = FindElement(tx, "ApplicableHeaderTradeSettlement");
+            var descriptor = new InvoiceDescriptor
             {
-                InvoiceNo = S(root, "ExchangedDocument/ID"),
-                Name = S(root, "ExchangedDocument/Name"),
-                Type = (InvoiceType)int.Parse(S(root, "ExchangedDocument/TypeCode") ?? "380"),
-                InvoiceDate = Dt(root, "ExchangedDocument/IssueDateTime"),
-                BusinessProcess = S(root, "ExchangedDocumentContext/BusinessProcessSpecifiedDocumentContextParameter/ID"),
-                ReferenceOrderNo = S(agreement, "BuyerReference"),
-                Seller = ReadParty(E(agreement, "SellerTradeParty")),
-                Buyer = ReadParty(E(agreement, "BuyerTradeParty")),
-                ActualDeliveryDate = Dt(tx, "ApplicableHeaderTradeDelivery/ActualDeliverySupplyChainEvent/OccurrenceDateTime"),
-                GrandTotalAmount = D(settlement, "SpecifiedTradeSettlementHeaderMonetarySummation/GrandTotalAmount"),
+                InvoiceNo = ReadText(root, "ExchangedDocument/ID"),
+                Name = ReadText(root, "ExchangedDocument/Name"),
+                Type = ReadText(root, "ExchangedDocument/TypeCode") is string typeCode ? (InvoiceType)int.Parse(typeCode) : InvoiceType.Invoice,
+                InvoiceDate = ReadDate(root, "ExchangedDocument/IssueDateTime"),
+                BusinessProcess = ReadText(root, "ExchangedDocumentContext/BusinessProcessSpecifiedDocumentContextParameter/ID"),
+                ReferenceOrderNo = ReadText(agreement, "BuyerReference"),
+                Seller = ReadParty(FindElement(agreement, "SellerTradeParty")),
+                Buyer = ReadParty(FindElement(agreement, "BuyerTradeParty")),
+                ActualDeliveryDate = ReadDate(tx, "ApplicableHeaderTradeDelivery/ActualDeliverySupplyChainEvent/OccurrenceDateTime"),
+                GrandTotalAmount = ReadDecimal(settlement, "SpecifiedTradeSettlementHeaderMonetarySummation/GrandTotalAmount"),
             };
-            foreach (var m in settlement?.Elements(Ram + "SpecifiedTradeSettlementPaymentMeans") ?? Enumerable.Empty<XElement>())
+            foreach (var paymentMeans in settlement?.Elements(Ram + "SpecifiedTradeSettlementPaymentMeans") ?? Enumerable.Empty<XElement>())
             {
-                if (S(m, "TypeCode") is string tc) d.PaymentMeans = new PaymentMeans { TypeCode = (PaymentMeansTypeCodes)int.Parse(tc) };
-                if (E(m, "PayeePartyCreditorFinancialAccount") != null || E(m, "PayeeSpecifiedCreditorFinancialInstitution") != null)
-                    d.CreditorBankAccounts.Add(new BankAccount { IBAN = S(m, "PayeePartyCreditorFinancialAccount/IBANID"),
-                        Name = S(m, "PayeePartyCreditorFinancialAccount/AccountName"), BIC = S(m, "PayeeSpecifiedCreditorFinancialInstitution/BICID") });
+                if (ReadText(paymentMeans, "TypeCode") is string paymentMeansTypeCode) descriptor.PaymentMeans = new PaymentMeans { TypeCode = (PaymentMeansTypeCodes)int.Parse(paymentMeansTypeCode) };
+                if (FindElement(paymentMeans, "PayeePartyCreditorFinancialAccount") != null || FindElement(paymentMeans, "PayeeSpecifiedCreditorFinancialInstitution") != null)
+                    descriptor.CreditorBankAccounts.Add(new BankAccount { IBAN = ReadText(paymentMeans, "PayeePartyCreditorFinancialAccount/IBANID"),
+                        Name = ReadText(paymentMeans, "PayeePartyCreditorFinancialAccount/AccountName"), BIC = ReadText(paymentMeans, "PayeeSpecifiedCreditorFinancialInstitution/BICID") });
             }
             foreach (var li in tx?.Elements(Ram + "IncludedSupplyChainTradeLineItem") ?? Enumerable.Empty<XElement>())
-                d.TradeLineItems.Add(new TradeLineItem(S(li, "AssociatedDocumentLineDocument/LineID"))
+                descriptor.TradeLineItems.Add(new TradeLineItem(ReadText(li, "AssociatedDocumentLineDocument/LineID"))
                 {
-                    Name = S(li, "SpecifiedTradeProduct/Name"),
-                    BilledQuantity = D(li, "SpecifiedLineTradeDelivery/BilledQuantity") ?? 0,
-                    NetUnitPrice = D(li, "SpecifiedLineTradeAgreement/NetPriceProductTradePrice/ChargeAmount"),
-                    LineTotalAmount = D(li, "SpecifiedLineTradeSettlement/SpecifiedTradeSettlementLineMonetarySummation/LineTotalAmount"),
+                    Name = ReadText(li, "SpecifiedTradeProduct/Name"),
+                    BilledQuantity = ReadDecimal(li, "SpecifiedLineTradeDelivery/BilledQuantity") ?? 0,
+                    NetUnitPrice = ReadDecimal(li, "SpecifiedLineTradeAgreement/NetPriceProductTradePrice/ChargeAmount"),
+                    LineTotalAmount = ReadDecimal(li, "SpecifiedLineTradeSettlement/SpecifiedTradeSettlementLineMonetarySummation/LineTotalAmount"),
                 });
-            return d;
+            return descriptor;
         }
     }
 }
