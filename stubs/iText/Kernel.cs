@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using iText.Kernel.Exceptions;
-using S = PdfSharp.Pdf;
+using Sharp = PdfSharp.Pdf;
 using Pig = UglyToad.PdfPig;
 
 namespace iText.Kernel.Exceptions
@@ -44,20 +44,20 @@ namespace iText.Kernel.Pdf
 
     public class PdfDocument : IDisposable
     {
-        internal readonly S.PdfDocument Doc;
+        internal readonly Sharp.PdfDocument Doc;
         readonly byte[] bytes;
         PdfWriter writer;
         Pig.PdfDocument pig;
-        Dictionary<int, S.PdfObject> objects;
+        Dictionary<int, Sharp.PdfObject> objects;
 
         public PdfDocument(PdfReader reader) : this(reader, null) { }
-        public PdfDocument(PdfWriter writer) { Doc = new S.PdfDocument(); this.writer = writer; }
+        public PdfDocument(PdfWriter writer) { Doc = new Sharp.PdfDocument(); this.writer = writer; }
         public PdfDocument(PdfReader reader, PdfWriter writer)
         {
             bytes = reader.Bytes;
             this.writer = writer;
-            var mode = writer == null ? S.IO.PdfDocumentOpenMode.Import : S.IO.PdfDocumentOpenMode.Modify;
-            Doc = S.IO.PdfReader.Open(new MemoryStream(bytes), mode);
+            var mode = writer == null ? Sharp.IO.PdfDocumentOpenMode.Import : Sharp.IO.PdfDocumentOpenMode.Modify;
+            Doc = Sharp.IO.PdfReader.Open(new MemoryStream(bytes), mode);
         }
 
         public PdfCatalog GetCatalog() => new PdfCatalog(new PdfDictionary(Doc.Internals.Catalog));
@@ -66,7 +66,7 @@ namespace iText.Kernel.Pdf
 
         public int GetNumberOfPdfObjects() => Objects().Keys.DefaultIfEmpty(0).Max() + 1;
         public PdfObject GetPdfObject(int objNum) => Objects().TryGetValue(objNum, out var o) ? PdfObject.Wrap(o) : null;
-        Dictionary<int, S.PdfObject> Objects() => objects ??= Doc.Internals.GetAllObjects().ToDictionary(S.Advanced.PdfInternals.GetObjectNumber);
+        Dictionary<int, Sharp.PdfObject> Objects() => objects ??= Doc.Internals.GetAllObjects().ToDictionary(Sharp.Advanced.PdfInternals.GetObjectNumber);
 
         internal Pig.PdfDocument PigDoc() => pig ??= Pig.PdfDocument.Open(bytes);
 
@@ -97,27 +97,27 @@ namespace iText.Kernel.Pdf
 
     public class PdfObject
     {
-        internal readonly S.PdfItem Item;
-        internal PdfObject(S.PdfItem item) { Item = item; }
+        internal readonly Sharp.PdfItem Item;
+        internal PdfObject(Sharp.PdfItem item) { Item = item; }
         public virtual bool IsStream() => false;
 
-        internal static PdfObject Wrap(S.PdfItem item)
+        internal static PdfObject Wrap(Sharp.PdfItem item)
         {
-            if (item is S.Advanced.PdfReference r) item = r.Value;
+            if (item is Sharp.Advanced.PdfReference r) item = r.Value;
             return item switch
             {
                 null => null,
-                S.PdfDictionary d when d.Stream != null => new PdfStream(d),
-                S.PdfDictionary d => new PdfDictionary(d),
-                S.PdfArray a => new PdfArray(a),
-                S.PdfString s => new PdfString(s),
-                S.PdfName n => new PdfName(n.Value),
+                Sharp.PdfDictionary d when d.Stream != null => new PdfStream(d),
+                Sharp.PdfDictionary d => new PdfDictionary(d),
+                Sharp.PdfArray a => new PdfArray(a),
+                Sharp.PdfString s => new PdfString(s),
+                Sharp.PdfName n => new PdfName(n.Value),
                 _ => new PdfObject(item),
             };
         }
 
         // An indirect object is stored in its container by reference.
-        internal S.PdfItem Ref() => Item is S.PdfObject { IsIndirect: true } o ? S.Advanced.PdfInternals.GetReference(o) : Item;
+        internal Sharp.PdfItem Ref() => Item is Sharp.PdfObject { IsIndirect: true } o ? Sharp.Advanced.PdfInternals.GetReference(o) : Item;
         public override string ToString() => Item.ToString();
     }
 
@@ -134,16 +134,16 @@ namespace iText.Kernel.Pdf
 
     public class PdfString : PdfObject
     {
-        public PdfString(string value) : base(new S.PdfString(value)) { }
-        internal PdfString(S.PdfString s) : base(s) { }
-        public override string ToString() => ((S.PdfString)Item).Value;
+        public PdfString(string value) : base(new Sharp.PdfString(value)) { }
+        internal PdfString(Sharp.PdfString s) : base(s) { }
+        public override string ToString() => ((Sharp.PdfString)Item).Value;
     }
 
     public class PdfDictionary : PdfObject
     {
-        internal S.PdfDictionary Dict => (S.PdfDictionary)Item;
-        public PdfDictionary() : base(new S.PdfDictionary()) { }
-        internal PdfDictionary(S.PdfDictionary d) : base(d) { }
+        internal Sharp.PdfDictionary Dict => (Sharp.PdfDictionary)Item;
+        public PdfDictionary() : base(new Sharp.PdfDictionary()) { }
+        internal PdfDictionary(Sharp.PdfDictionary d) : base(d) { }
 
         public bool ContainsKey(PdfName key) => Dict.Elements.ContainsKey(key.Key);
         public PdfObject Get(PdfName key) => Wrap(Dict.Elements[key.Key]);
@@ -153,7 +153,7 @@ namespace iText.Kernel.Pdf
         public PdfName GetAsName(PdfName key) => Get(key) as PdfName;
         public PdfObject Put(PdfName key, PdfObject value)
         {
-            Dict.Elements[key.Key] = value is PdfName n ? new S.PdfName(n.Key) : value.Ref();
+            Dict.Elements[key.Key] = value is PdfName n ? new Sharp.PdfName(n.Key) : value.Ref();
             return this;
         }
     }
@@ -161,7 +161,7 @@ namespace iText.Kernel.Pdf
     public class PdfStream : PdfDictionary
     {
         static readonly string[] known = { "/FlateDecode", "/Fl", "/LZWDecode", "/LZW", "/ASCIIHexDecode", "/AHx", "/ASCII85Decode", "/A85", "/DCTDecode", "/DCT" };
-        internal PdfStream(S.PdfDictionary d) : base(d) { }
+        internal PdfStream(Sharp.PdfDictionary d) : base(d) { }
         public override bool IsStream() => true;
 
         // Decodes all filters but DCTDecode, whose JPEG data comes back as is.
@@ -179,15 +179,15 @@ namespace iText.Kernel.Pdf
 
     public class PdfArray : PdfObject
     {
-        internal S.PdfArray Array => (S.PdfArray)Item;
-        public PdfArray() : base(new S.PdfArray()) { }
-        internal PdfArray(S.PdfArray a) : base(a) { }
+        internal Sharp.PdfArray Array => (Sharp.PdfArray)Item;
+        public PdfArray() : base(new Sharp.PdfArray()) { }
+        internal PdfArray(Sharp.PdfArray a) : base(a) { }
 
         public int Size() => Array.Elements.Count;
         public PdfObject Get(int index) => Wrap(Array.Elements[index]);
         public PdfString GetAsString(int index) => Get(index) as PdfString;
         public PdfDictionary GetAsDictionary(int index) => Get(index) as PdfDictionary;
-        public void Add(PdfObject value) => Array.Elements.Add(value is PdfName n ? new S.PdfName(n.Key) : value.Ref());
+        public void Add(PdfObject value) => Array.Elements.Add(value is PdfName n ? new Sharp.PdfName(n.Key) : value.Ref());
     }
 }
 
@@ -202,21 +202,21 @@ namespace iText.Kernel.Pdf.Filespec
         public static PdfFileSpec CreateEmbeddedFileSpec(PdfDocument doc, byte[] fileStore, string description, string fileDisplay, PdfDictionary fileParameter, PdfName afRelationship)
         {
             var d = doc.Doc;
-            var file = new S.PdfDictionary(d);
-            file.Elements["/Type"] = new S.PdfName("/EmbeddedFile");
+            var file = new Sharp.PdfDictionary(d);
+            file.Elements["/Type"] = new Sharp.PdfName("/EmbeddedFile");
             if (fileParameter != null) file.Elements["/Params"] = fileParameter.Item;
             file.CreateStream(fileStore);
             d.Internals.AddObject(file);
 
-            var ef = new S.PdfDictionary(d);
-            ef.Elements["/F"] = S.Advanced.PdfInternals.GetReference(file);
-            var spec = new S.PdfDictionary(d);
-            spec.Elements["/Type"] = new S.PdfName("/Filespec");
-            spec.Elements["/F"] = new S.PdfString(fileDisplay);
-            spec.Elements["/UF"] = new S.PdfString(fileDisplay);
+            var ef = new Sharp.PdfDictionary(d);
+            ef.Elements["/F"] = Sharp.Advanced.PdfInternals.GetReference(file);
+            var spec = new Sharp.PdfDictionary(d);
+            spec.Elements["/Type"] = new Sharp.PdfName("/Filespec");
+            spec.Elements["/F"] = new Sharp.PdfString(fileDisplay);
+            spec.Elements["/UF"] = new Sharp.PdfString(fileDisplay);
             spec.Elements["/EF"] = ef;
-            if (description != null) spec.Elements["/Desc"] = new S.PdfString(description);
-            if (afRelationship != null) spec.Elements["/AFRelationship"] = new S.PdfName(afRelationship.Key);
+            if (description != null) spec.Elements["/Desc"] = new Sharp.PdfString(description);
+            if (afRelationship != null) spec.Elements["/AFRelationship"] = new Sharp.PdfName(afRelationship.Key);
             d.Internals.AddObject(spec);
             return new PdfFileSpec(new PdfDictionary(spec));
         }
