@@ -40,29 +40,29 @@ public static class Server
         {
             while (listener.IsListening)
             {
-                HttpListenerContext c;
-                try { c = listener.GetContext(); } catch { return; }
-                Handle(c);
+                HttpListenerContext context;
+                try { context = listener.GetContext(); } catch { return; }
+                Handle(context);
             }
         }) { IsBackground = true }.Start();
         return listener;
     }
 
-    static void Handle(HttpListenerContext c)
+    static void Handle(HttpListenerContext context)
     {
-        var req = c.Request;
-        var s = req.Url.AbsolutePath.TrimEnd('/').Split('/');
-        int n = s.Length, code = 200;
+        var req = context.Request;
+        var segments = req.Url.AbsolutePath.TrimEnd('/').Split('/');
+        int n = segments.Length, code = 200;
         JToken reply;
         try
         {
             lock (threads)
-                if (req.HttpMethod == "POST" && n >= 2 && s[n - 2] == "threads" && s[n - 1] == "runs")
+                if (req.HttpMethod == "POST" && n >= 2 && segments[n - 2] == "threads" && segments[n - 1] == "runs")
                     reply = CreateThreadAndRun(JObject.Parse(new StreamReader(req.InputStream).ReadToEnd()));
-                else if (req.HttpMethod == "GET" && n >= 4 && s[n - 4] == "threads" && s[n - 2] == "runs" && runs.ContainsKey(s[n - 1]))
-                    reply = runs[s[n - 1]];
-                else if (req.HttpMethod == "GET" && n >= 3 && s[n - 3] == "threads" && s[n - 1] == "messages" && threads.ContainsKey(s[n - 2]))
-                    reply = ListMessages(threads[s[n - 2]], req.QueryString["order"]);
+                else if (req.HttpMethod == "GET" && n >= 4 && segments[n - 4] == "threads" && segments[n - 2] == "runs" && runs.ContainsKey(segments[n - 1]))
+                    reply = runs[segments[n - 1]];
+                else if (req.HttpMethod == "GET" && n >= 3 && segments[n - 3] == "threads" && segments[n - 1] == "messages" && threads.ContainsKey(segments[n - 2]))
+                    reply = ListMessages(threads[segments[n - 2]], req.QueryString["order"]);
                 else
                     (code, reply) = (404, Error("No route for " + req.HttpMethod + " " + req.Url.AbsolutePath));
         }
@@ -71,10 +71,10 @@ public static class Server
             (code, reply) = (500, Error(e.Message));
         }
         var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
-        c.Response.StatusCode = code;
-        c.Response.ContentType = "application/json";
-        c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        c.Response.Close();
+        context.Response.StatusCode = code;
+        context.Response.ContentType = "application/json";
+        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+        context.Response.Close();
     }
 
     static JObject Error(string message) => new() { ["error"] = new JObject { ["message"] = message, ["type"] = "invalid_request_error" } };
