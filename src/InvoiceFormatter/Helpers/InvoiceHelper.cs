@@ -163,14 +163,13 @@ namespace InvoiceFormatter.Helpers
                 decimal.TryParse(pos.Gesamtpreis?.Replace("EUR", "").Trim(), System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands, provider, out decimal linetotalAmount);
                 // Uses the default number style in German format, so "2,5" is 2.5. Failure gives 0.
                 decimal.TryParse(pos.Anzahl, System.Globalization.NumberStyles.Number, provider, out decimal anzahl);
-                var g = new GlobalID(GlobalIDSchemeIdentifiers.Unknown, n.ToString());
                 // Every line is fixed to standard category S at 19 percent, independent of the tax
                 // totals read below.
                 TradeLineItem li = new TradeLineItem(n.ToString())
                 {
                     Name = pos.Positionstext ?? "NAME FEHLT",
                     Description = pos.Positionstext,
-                    GlobalID = g,
+                    GlobalID = new GlobalID(GlobalIDSchemeIdentifiers.Unknown, n.ToString()),
                     BilledQuantity = anzahl,
                     UnitQuantity = anzahl,
                     UnitCode = QuantityCodes.C62,

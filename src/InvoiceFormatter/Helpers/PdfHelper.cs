@@ -365,7 +365,6 @@ namespace InvoiceFormatter.Helpers
             {
                 PdfDocument pdfdocument = new PdfDocument(new PdfReader(memoryStream));
                 PdfObject pdfobject;
-                List<int> tempLength = new List<int>();
                 // Object numbers run from 1 up to and including the count. Free entries come back
                 // as null, hence the check below.
                 for (int i = 1; i <= pdfdocument.GetNumberOfPdfObjects(); i++)
@@ -399,7 +398,6 @@ namespace InvoiceFormatter.Helpers
                             using FileStream outfile = new FileStream(_filepath, FileMode.Create, FileAccess.Write);
                             imagestream.WriteTo(outfile);
                             fileInfos.Add(new FileInfo(_filepath));
-                            tempLength.Add(bytes.Length);
                             imagestream.Close();
                             outfile.Close();
                         }
