@@ -8,7 +8,7 @@ namespace InvoiceFormatter.Forms;
 
 /// <summary>
 /// Edits the settings in memory. Only the save button writes them to the file; closing without
-/// saving loads the file again, so the jobs never see unsaved edits.
+/// saving loads the file again, so the program never works with unsaved edits.
 /// </summary>
 public class SettingForm : Form
 {
